@@ -179,7 +179,7 @@ public partial class App : Application
             // Each word gets fake one-second timing, word i running from i to i+1 seconds, because
             // FindMentions works on timed words.
             var words = e.Args[1].Split(' ').Select((w, i) => new Word { Start = TimeSpan.FromSeconds(i), End = TimeSpan.FromSeconds(i + 1), Text = w }).ToList();
-            sb.AppendLine("Vertalingen: " + string.Join(", ", BibleText.Available().Select(a => $"{a.Code} ({a.Name})")));
+            sb.AppendLine("Vertalingen: " + string.Join(", ", BibleText.Available().Select(a => $"{a.Abbreviation} ({a.Title})")));
             foreach (var m in BibleText.FindMentions(words, BibleText.DefaultTranslation))
                 sb.AppendLine($"{m.Reference} bij woord {m.WordIndex} [{m.Translation}]: {m.Text}");
             File.WriteAllText(Path.Combine(Path.GetTempPath(), "BeeldKist-vers.txt"), sb.ToString());
@@ -207,7 +207,7 @@ public partial class App : Application
                 project.Verse.Translation = tr;
                 project.Verse.Text = BibleText.Text(tr, vr.Book, vr.Chapter, vr.Verse, c2) ?? "";
                 // A bare --stem switch is enough to choose the spoken voice. Its value is ignored.
-                project.Verse.Voice = options.ContainsKey("stem") ? VoiceMode.Inspreken : VoiceMode.Tekst;
+                project.Verse.Voice = options.ContainsKey("stem") ? VoiceMode.Windows : VoiceMode.Geen;
                 project.Verse.Background = options.GetValueOrDefault("achtergrond");
                 if (options.TryGetValue("logo", out var vlogo)) project.Style.LogoFile = vlogo;
                 if (options.TryGetValue("muziek", out var vmuziek)) project.Style.MusicFile = vmuziek;
@@ -413,7 +413,7 @@ public partial class App : Application
             log.AppendLine($"Titel: {project.Title}");
             log.AppendLine($"Pauzes eruit: {plan.Pauses.Count}, stopwoordjes eruit: {plan.FillersRemoved}");
             log.AppendLine(project.Track is { } track
-                ? $"Gezicht: in {track.FramesWithFace} van {track.FramesChecked} beelden, {track.Moves.Count} posities, midden van {track.Moves.Min(m => m.X)} tot {track.Moves.Max(m => m.X)}"
+                ? $"Gezicht: in {track.FramesWithFace} van {track.FramesChecked} beelden, {track.Moves.Count} posities, midden van {track.Moves.Min(m => m.Center)} tot {track.Moves.Max(m => m.Center)}"
                 : "Gezicht: geen gezicht gevonden");
             log.AppendLine($"Video: {project.OutputVideo}");
             log.AppendLine("Stukken die blijven:");

@@ -30,7 +30,8 @@ sealed class OlbIndex
         {
             // old format: 4-byte absolute offsets, no sizes
             _primary = 4; _block = 4;
-            Size = Data.Length / 4;
+            // The table holds one more boundary than entries: the last entry ends at the last one.
+            Size = Data.Length / 4 - 1;
             return;
         }
 
@@ -74,8 +75,7 @@ sealed class OlbIndex
         if (entrySize == 4)                             // old format: absolute offsets
         {
             int start = Bin.I32(Data, (index - 1) * 4);
-            // An entry's length is the next offset minus its own, so the last entry reads one word
-            // past its slot.
+            // An entry's length is the next offset minus its own.
             return (start, Bin.I32(Data, index * 4) - start);
         }
 

@@ -48,7 +48,7 @@ public static partial class Assistant
     }
 
     /// <summary>Titel, beschrijving en hashtags.</summary>
-    public static async Task<PublishTexts> WriteTextsAsync(IReadOnlyList<Word> words, bool youtube, IReadOnlyList<Chapter>? chapters, CancellationToken ct)
+    public static async Task<PublishTexts> WriteTextsAsync(IReadOnlyList<Word> words, bool youtube, IReadOnlyList<Chapter>? chapters, CancellationToken ct = default)
     {
         // Alleen wat er straks te horen is: geknipte woorden tellen niet mee.
         var text = Limit(string.Join(" ", words.Where(w => !w.Removed).Select(w => w.Text)), 9000);
@@ -91,7 +91,7 @@ public static partial class Assistant
     /// <summary>
     /// Vraagt het model om de sterkste momenten uit een lange preek. De antwoorden worden opgeschoond tot hele zinnen, en te kort of te lang afgeknipt.
     /// </summary>
-    public static async Task<List<ClipSuggestion>> FindClipsAsync(IReadOnlyList<Word> words, int count, CancellationToken ct)
+    public static async Task<List<ClipSuggestion>> FindClipsAsync(IReadOnlyList<Word> words, int count, CancellationToken ct = default)
     {
         var sentences = Sentences(words);
         // With fewer than four sentences there is too little to choose from and no model call is
@@ -137,7 +137,7 @@ public static partial class Assistant
     /// <summary>
     /// Hoofdstukken voor in de omschrijving op YouTube. Snedes worden liefst daar gemaakt waar toch een pauze is, zodat de losse delen niet schoksgewijs op elkaar aansluiten.
     /// </summary>
-    public static async Task<List<Chapter>> FindChaptersAsync(IReadOnlyList<Word> words, CutPlan plan, CancellationToken ct)
+    public static async Task<List<Chapter>> FindChaptersAsync(IReadOnlyList<Word> words, CutPlan plan, CancellationToken ct = default)
     {
         // Removed words are filtered first so sentence times follow what remains in the output.
         var sentences = Sentences(words.Where(w => !w.Removed).ToList());

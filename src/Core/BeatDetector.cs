@@ -11,7 +11,7 @@ public static class BeatDetector
     private static readonly Dictionary<string, double> cache = new(StringComparer.OrdinalIgnoreCase);
 
     /// <summary>Het tempo in slagen per minuut, of <see langword="null"/> als het niet te horen valt. Alleen de eerste minuut wordt beluisterd.</summary>
-    public static async Task<double?> EstimateBpmAsync(string file, CancellationToken ct)
+    public static async Task<double?> EstimateBpmAsync(string file, CancellationToken ct = default)
     {
         var key = $"{file}|{File.GetLastWriteTimeUtc(file).Ticks}";
         // The lock guards the shared dictionary, since several estimates can run at once.

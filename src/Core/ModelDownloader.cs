@@ -44,7 +44,7 @@ public static class ModelDownloader
         response.EnsureSuccessStatusCode();
         // Falls back to the listed size when the server sends no Content-Length, so progress still
         // moves.
-        var total = response.Content.Headers.ContentLength ?? model.ApproximateSize;
+        var total = response.Content.Headers.ContentLength ?? model.Bytes;
 
         await using var source = await response.Content.ReadAsStreamAsync(ct);
         await using var output = File.Create(temp);

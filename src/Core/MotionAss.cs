@@ -73,7 +73,7 @@ public static class MotionAss
 
     /// <summary>Plaatst een tekst met de gekozen animatie op het beeld.</summary>
     public static void Text(StringBuilder sb, VideoStyle style, string text, double start, double end,
-        TextAnimation animation, CaptionPosition position, int layer = 5, string styleName = "Tekst", double? y = null)
+        TextAnimation animation, CaptionPosition position = CaptionPosition.Midden, int layer = 5, string variant = "Tekst", double? y = null)
     {
         // Blank text or lines shorter than 0.2 s produce no event.
         if (string.IsNullOrWhiteSpace(text) || end - start < 0.2) return;
@@ -100,8 +100,8 @@ public static class MotionAss
         };
 
         // Oplichten always uses the Oplicht style because its \kf fill relies on that style's
-        // colours, overriding styleName.
-        var useStyle = animation == TextAnimation.Oplichten ? "Oplicht" : styleName;
+        // colours, overriding variant.
+        var useStyle = animation == TextAnimation.Oplichten ? "Oplicht" : variant;
         sb.AppendLine($"Dialogue: {layer},{T(start)},{T(end)},{useStyle},,0,0,0,,{body}");
     }
 
@@ -164,7 +164,7 @@ public static class MotionAss
 
     /// <summary>Zachte bokehvlekken op de achtergrond.</summary>
     public static void Bokeh(StringBuilder sb, int W, int H, double total, string[] colors, int count, int seed,
-        double minSize = 0.12, double maxSize = 0.35, int alphaMin = 80, int alphaMax = 160)
+        double radiusMin = 0.12, double radiusMax = 0.35, int alphaMin = 80, int alphaMax = 160)
     {
         var rng = new Random(seed);
         for (var i = 0; i < count; i++)
@@ -172,7 +172,7 @@ public static class MotionAss
             double x = rng.NextDouble() * W, y = rng.NextDouble() * H;
             var dx = (rng.NextDouble() - 0.5) * W * 0.25;
             var dy = (rng.NextDouble() - 0.5) * H * 0.15;
-            var size = (int)(Math.Min(W, H) * (minSize + rng.NextDouble() * (maxSize - minSize)));
+            var size = (int)(Math.Min(W, H) * (radiusMin + rng.NextDouble() * (radiusMax - radiusMin)));
             // Max(1, …) keeps Random.Next valid when alphaMax equals alphaMin.
             var alpha = alphaMin + rng.Next(Math.Max(1, alphaMax - alphaMin));
             var color = colors[rng.Next(colors.Length)];
@@ -224,12 +224,12 @@ public static class MotionAss
     }
 
     /// <summary>Plaatst een tekencommando met de stijl "Vorm".</summary>
-    public static void Drawing(StringBuilder sb, double start, double end, string tags, string drawing, int layer = 2)
-        => sb.AppendLine($"Dialogue: {layer},{T(start)},{T(end)},Vorm,,0,0,0,,{{{tags}\\p1}}{drawing}{{\\p0}}");
+    public static void Drawing(StringBuilder sb, double start, double end, string tags, string drawing, int Layer = 2)
+        => sb.AppendLine($"Dialogue: {Layer},{T(start)},{T(end)},Vorm,,0,0,0,,{{{tags}\\p1}}{drawing}{{\\p0}}");
 
     /// <summary>Plaatst een tekstregel in de gegeven stijl.</summary>
-    public static void Line(StringBuilder sb, double start, double end, string styleName, string tags, string text, int layer = 5)
-        => sb.AppendLine($"Dialogue: {layer},{T(start)},{T(end)},{styleName},,0,0,0,,{{{tags}}}{SubtitleWriter.Escape(text)}");
+    public static void Line(StringBuilder sb, double start, double end, string styleName, string tags, string text, int Layer = 5)
+        => sb.AppendLine($"Dialogue: {Layer},{T(start)},{T(end)},{styleName},,0,0,0,,{{{tags}}}{SubtitleWriter.Escape(text)}");
 
     #endregion
 }

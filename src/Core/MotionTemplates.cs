@@ -87,7 +87,7 @@ public sealed class MotionTemplate
 public sealed class MotionFill
 {
     public string Template { get; set; } = "";
-    public List<string> Media { get; set; } = new();
+    public List<string?> Media { get; set; } = new();
     public List<string> Texts { get; set; } = new();
     public List<MediaEffect?> Effects { get; set; } = new();
     public List<Transition?> Transitions { get; set; } = new();

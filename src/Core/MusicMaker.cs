@@ -19,7 +19,7 @@ public static class MusicMaker
     /// <summary>
     /// Geeft het muziekbestand voor een stuk; bestaat het nog niet, dan wordt het eerst gemaakt.
     /// </summary>
-    public static async Task<string> FileForAsync(MusicPiece piece, CancellationToken ct)
+    public static async Task<string> FileForAsync(MusicPiece piece, CancellationToken ct = default)
     {
         Directory.CreateDirectory(Folder);
         var file = Path.Combine(Folder, piece.FileName);
@@ -33,7 +33,7 @@ public static class MusicMaker
     /// <summary>
     /// Speelt de noten uit een MIDI-bestand met het gekozen instrument en slaat het resultaat op als m4a.
     /// </summary>
-    public static async Task<string> FromMidiAsync(string midiFile, Instrument instrument, CancellationToken ct)
+    public static async Task<string> FromMidiAsync(string midiFile, Instrument instrument, CancellationToken ct = default)
     {
         Directory.CreateDirectory(Folder);
         // The name depends only on the MIDI file name and the instrument, so a new rendering

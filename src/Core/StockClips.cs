@@ -31,7 +31,7 @@ public static class StockClips
     /// square, anything else vertical.
     /// </summary>
     private static VideoStyle Look(int W, int H, CaptionLook font, string accent = "#E6C27A", bool upper = false) =>
-        new() { Format = W > H ? OutputFormat.Horizontal : W == H ? OutputFormat.Square : OutputFormat.Vertical, Captions = font, HighlightColor = accent, Uppercase = upper };
+        new() { Format = W > H ? OutputFormat.Liggend : W == H ? OutputFormat.Vierkant : OutputFormat.Staand, Captions = font, HighlightColor = accent, Uppercase = upper };
 
     /// <summary>
     /// A vertical gradient from the top centre to the bottom centre; with a fourth colour nb_colors
@@ -153,7 +153,7 @@ public static class StockClips
 
     /// Maakt een stuk alleen als het er nog niet ligt, anders levert het het kant-en-klare bestand.
     /// Een sleutelbestand naast het stuk bewaart naam en merk, zodat een ander merk een nieuw stuk oplevert.
-    public static async Task<string> FileForAsync(StockClip clip, OutputFormat format, StockIdentity id, CancellationToken ct)
+    public static async Task<string> FileForAsync(StockClip clip, OutputFormat format, StockIdentity id, CancellationToken ct = default)
     {
         // One folder per format, so each format keeps its own rendering of every piece.
         string dir = FolderFor(format);

@@ -8,7 +8,7 @@ public sealed class VerseVideo {
     public string Text { get; set; } = "";
     public string? Background { get; set; }
 
-    /// <summary>Who says the verse; with <see cref="VoiceMode.Own"/> the recording in <see cref="VoiceFile"/>.</summary>
+    /// <summary>Who says the verse; with <see cref="VoiceMode.Eigen"/> the recording in <see cref="VoiceFile"/>.</summary>
     public VoiceMode Voice { get; set; }
     public string? VoiceFile { get; set; }
 

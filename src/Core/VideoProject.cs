@@ -3,24 +3,20 @@ using System.Text.Json.Serialization;
 
 namespace BeeldKist.Core;
 
-/// <summary>How a project is made: from a sermon <em>recording</em>, as an <em>edit</em> of another
-/// project, as a <em>text verse video</em> or as a <em>template video</em> without a recording.</summary>
-public enum ProjectKind { Opname, Bewerking, Versvideo, Sjabloonvideo }
-
 /// <summary>Everything that belongs to one video project.</summary>
 public sealed class VideoProject {
     public Guid Id { get; init; } = Guid.NewGuid();
     public DateTime Created { get; init; } = DateTime.Now;
-    public ProjectKind Kind { get; set; } = ProjectKind.Opname;
+    public ProjectKind Kind { get; set; } = ProjectKind.Praatvideo;
     public string Name { get; set; } = "";
     public string SpeechRuntime { get; init; } = "?";
     public required string Input { get; set; }
     public required MediaInfo Info { get; init; }
     public required List<Word> Words { get; init; }
     public required List<Silence> Silences { get; init; }
-    public required CropTrack Track { get; init; }
+    public required CropTrack? Track { get; init; }
 
-    /// <summary>The part of the original recording an edit (<see cref="ProjectKind.Bewerking"/>) uses.</summary>
+    /// <summary>The part of the original recording an edit (<see cref="ProjectKind.Clip"/>) uses.</summary>
     public TimeRange? Window { get; init; }
 
     /// <summary>The project from which this one is derived.</summary>
@@ -120,8 +116,8 @@ public sealed class VideoProject {
         VideoStyle look = template.Look.Clone();
         look.Name = template.Name;
         return new VideoProject {
-            Input = "", Info = new MediaInfo(0, 0, TimeSpan.Zero, false), Words = [], Silences = [],
-            Track = null!, Style = look, Kind = ProjectKind.Sjabloonvideo, Name = template.Name,
+            Input = "", Info = new MediaInfo(0, 0, TimeSpan.Zero, false, false), Words = [], Silences = [],
+            Track = null, Style = look, Kind = ProjectKind.Sjabloonvideo, Name = template.Name,
             Motion = new MotionFill {
                 Template = template.Name,
                 Media = [.. template.Slots.Select(_ => (string?)null)],
@@ -167,8 +163,8 @@ public sealed class VideoProject {
 
     /// <summary>A new verse-video project without a recording.</summary>
     public static VideoProject NewVerse(VideoStyle style) => new() {
-        Input = "", Info = new MediaInfo(0, 0, TimeSpan.Zero, false), Words = [], Silences = [],
-        Track = null!, Style = style.Clone(), Kind = ProjectKind.Versvideo, Name = "Versvideo",
+        Input = "", Info = new MediaInfo(0, 0, TimeSpan.Zero, false, false), Words = [], Silences = [],
+        Track = null, Style = style.Clone(), Kind = ProjectKind.Versvideo, Name = "Versvideo",
         Verse = new VerseVideo()
     };
 

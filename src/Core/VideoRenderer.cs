@@ -69,7 +69,8 @@ public static class VideoRenderer
     public static async Task<TimeSpan> TotalDurationAsync(
         VideoStyle style, CutPlan plan, CancellationToken ct)
     {
-        var total = plan.OutputDuration;
+        // The main part plays at the style's speed, as AssembleAsync gets it.
+        var total = plan.OutputDuration / Math.Clamp(style.Speed, 0.5, 2);
         var parts = 1;
         if (Exists(style.IntroFile))
         {
@@ -368,9 +369,9 @@ public static class VideoRenderer
     private static async Task<(List<string> Inputs, string Filter, TimeSpan Total)>
         AssembleAsync(
         VideoStyle style, TimeSpan main, Func<Graph, string> mainPart,
-        CancellationToken ct)
+        CancellationToken ct, (int W, int H)? size = null)
     {
-        var (W, H) = style.Size;
+        var (W, H) = size ?? style.Size;
         var g = new Graph();
         var f = g.F;
         // mainPart runs first and writes its chains into the shared graph, so its input indices
@@ -646,6 +647,92 @@ public static class VideoRenderer
             MediaEffect.Slowmotion => ("1+0.06*it/" + L, "iw/2-(iw/zoom/2)", "ih/2-(ih/zoom/2)"),
             _ => ("1+0.14*it/" + L, "iw/2-(iw/zoom/2)", "ih/2-(ih/zoom/2)"),
         };
+
+    /// <summary>De lengte van het hoofddeel van een bewegingsfilm: de vakjes op
+    /// de maat, min de overgangen ertussen.</summary>
+    public static double MotionLength(IReadOnlyList<MotionSlot> slots, double bpm)
+    {
+        var beat = 60.0 / bpm;
+        return slots.Sum(s => s.Beats * beat) - slots.SkipLast(1).Sum(s => TransitionLength(s.Next, beat));
+    }
+
+    /// <summary>Rendert een bewegingsfilm: elk beeld of filmpje bewogen op de
+    /// maat, met overgangen aan elkaar, met de tekst van elk vakje.</summary>
+    public static async Task<string> RenderMotionAsync(
+        MotionJob job, Action<double>? onProgress, CancellationToken ct)
+    {
+        var style = job.Style.Clone();
+        style.IntroFile = job.IntroFile;
+        style.OutroFile = job.OutroFile;
+        // A preview is made smaller; the ASS files scale along with their PlayRes.
+        var W = Even(style.Size.W * job.Scale);
+        var H = Even(style.Size.H * job.Scale);
+        var beat = 60.0 / job.Bpm;
+        var main = TimeSpan.FromSeconds(MotionLength(job.Slots, job.Bpm));
+
+        // Slot i starts where the previous one starts its transition into it.
+        var starts = new List<double>();
+        var texts = MotionAss.Begin(style);
+        var at = 0.0;
+        for (var i = 0; i < job.Slots.Count; i++)
+        {
+            var slot = job.Slots[i];
+            var next = i + 1 < job.Slots.Count ? TransitionLength(slot.Next, beat) : 0;
+            starts.Add(at);
+            if (i < job.Texts.Count)
+                MotionAss.Text(texts, style, job.Texts[i], at + 0.1, at + slot.Beats * beat - next,
+                    slot.Animation, slot.Position);
+            at += slot.Beats * beat - next;
+        }
+        CopyFonts(Path.Combine(job.WorkDir, "fonts"));
+        await File.WriteAllTextAsync(Path.Combine(job.WorkDir, "teksten.ass"), texts.ToString(), ct);
+        await WriteDustAsync(style, main, job.WorkDir, ct);
+
+        var (inputs, filter, total) = await AssembleAsync(style, main, g =>
+        {
+            var f = g.F;
+            var v = "m0";
+            for (var i = 0; i < job.Slots.Count; i++)
+            {
+                var slot = job.Slots[i];
+                var length = slot.Beats * beat;
+                var file = job.Media[i];
+                var k = IsImage(file)
+                    ? g.AddInput("-loop", "1", "-framerate", $"{Fps}", "-t", N(length + 0.2), "-i", file)
+                    : g.AddInput("-stream_loop", "-1", "-t", N(length + 0.2), "-i", file);
+                // pre is the time from the slot's start to the first beat in it, so a pulse falls
+                // on the music's beat.
+                var (zoom, x, y) = Motion(slot.Effect, N(length), N((beat - starts[i] % beat) % beat), N(beat));
+                f.Append($"[{k}:v]fps={Fps},scale={W}:{H}:force_original_aspect_ratio=increase,crop={W}:{H},setsar=1,"
+                    + $"zoompan=z='{zoom}':x='{x}':y='{y}':d=1:s={W}x{H}:fps={Fps}"
+                    + (slot.Effect == MediaEffect.ZwartWit ? ",hue=s=0" : "")
+                    + $",trim=duration={N(length)},setpts=PTS-STARTPTS,format=yuv420p,settb=AVTB[m{i}];\n");
+                if (i == 0) continue;
+                var into = job.Slots[i - 1].Next;
+                f.Append($"[{v}][m{i}]xfade=transition={XfadeName(into)}:"
+                    + $"duration={N(TransitionLength(into, beat))}:offset={N(starts[i])}[x{i}];\n");
+                v = $"x{i}";
+            }
+            f.Append($"[{v}]format=yuv420p{Grade(style)},subtitles=teksten.ass:fontsdir=fonts[vmotion];\n");
+            f.Append($"{Silence(main)}[amain];\n");
+            return "vmotion";
+        }, ct, (W, H));
+
+        var filterFile = Path.Combine(job.WorkDir, "filter.txt");
+        await File.WriteAllTextAsync(filterFile, filter, ct);
+        var enc = await PickEncoderAsync(ct);
+        try
+        {
+            await RunAsync(inputs, filterFile, job.Output, enc, total, job.WorkDir, onProgress, ct);
+        }
+        catch (ToolException) when (enc != "libx264")
+        {
+            enc = encoder = "libx264";
+            await RunAsync(inputs, filterFile, job.Output, enc, total, job.WorkDir, onProgress, ct);
+        }
+
+        return enc;
+    }
 
     /// <summary>
     /// Alles voor een versfilm: de achtergrond, de tekst en, als die er is,

@@ -14,7 +14,7 @@ public static class Voice
 
     public static string DutchVoiceName => Dutch?.DisplayName;
 
-    public static async Task SpeakToFileAsync(string text, string wavFile, CancellationToken ct)
+    public static async Task SpeakToFileAsync(string text, string wavFile, CancellationToken ct = default)
     {
         var voice = Dutch ?? throw new InvalidOperationException(
             "Er is geen Nederlandse voorleesstem in Windows. " +
