@@ -17,6 +17,9 @@ static class TestSupport
     {
         Directory.CreateDirectory(Data);
         Environment.SetEnvironmentVariable("BEELDKIST_DATA", Data);
+        // BibleText looks for translations beside the program once per run, so the module is
+        // there before the first test asks.
+        TestModule.Write(Path.Combine(AppContext.BaseDirectory, "Bijbels", "HSV"));
     }
 
     /// <summary>A new empty folder for one test's files.</summary>
