@@ -239,8 +239,9 @@ public static class VideoRenderer
         if (job.Info.HasVideo)
         {
             // setpts=N/Fps/TB renumbers the selected frames back to back at the fixed rate,
-            // closing the gaps the select left.
-            mf.Append($"[{sp}:v]fps={Fps},{Frame(job, $"{sp}:v")},"
+            // closing the gaps the select left. The frame rate is fixed after the crop: ffmpeg 7.1
+            // aborts when fps comes before a crop whose size changes (punch-in).
+            mf.Append($"[{sp}:v]{Frame(job, $"{sp}:v")},fps={Fps},"
                  + $"select='{keep}',setpts=N/{Fps}/TB"
                  + $"{Grade(style)}[vbase];\n");
         }
