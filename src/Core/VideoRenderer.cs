@@ -707,7 +707,7 @@ public static class VideoRenderer
                 f.Append($"[{k}:v]fps={Fps},scale={W}:{H}:force_original_aspect_ratio=increase,crop={W}:{H},setsar=1,"
                     + $"zoompan=z='{zoom}':x='{x}':y='{y}':d=1:s={W}x{H}:fps={Fps}"
                     + (slot.Effect == MediaEffect.ZwartWit ? ",hue=s=0" : "")
-                    + $",trim=duration={N(length)},setpts=PTS-STARTPTS,format=yuv420p,settb=AVTB[m{i}];\n");
+                    + $",trim=duration={N(length)},setpts=PTS-STARTPTS,format=yuv420p,settb=AVTB,fps={Fps}[m{i}];\n");
                 if (i == 0) continue;
                 var into = job.Slots[i - 1].Next;
                 f.Append($"[{v}][m{i}]xfade=transition={XfadeName(into)}:"

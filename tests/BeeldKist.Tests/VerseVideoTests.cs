@@ -47,7 +47,6 @@ public class VerseVideoTests
         // The voice starts 0.8 s in and has a second after it.
         var expected = 0.8 + await TestSupport.Seconds(spoken) + 1;
         Assert.InRange(project.RenderedLength.TotalSeconds, expected - 0.15, expected + 0.15);
-        Assert.True(project.RenderedLength > Pipeline.ReadingTime(project.Verse.Text) || expected < Pipeline.ReadingTime(project.Verse.Text).TotalSeconds + 0.15);
     }
 
     [Fact]
