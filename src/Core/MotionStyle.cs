@@ -108,6 +108,11 @@ public sealed class VideoStyle
         catch (JsonException) { return null; }
     }
 
+    /// <summary>Of het sjabloon past bij wat er in het zoekvak staat: naam, omschrijving of categorie.</summary>
+    public bool Matches(string search)
+        => string.IsNullOrWhiteSpace(search)
+           || new[] { Name, Description, Category }.Any(t => t.Contains(search.Trim(), StringComparison.CurrentCultureIgnoreCase));
+
     /// <summary>Dezelfde opmaak, los van naam, beschrijving en categorie.</summary>
     public bool SameLook(VideoStyle other)
     {

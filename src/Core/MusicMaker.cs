@@ -45,6 +45,14 @@ public static class MusicMaker
         return file;
     }
 
+    /// <summary>
+    /// Of een stuk te maken is: een tempo, akkoorden op treden vanaf 1 (daar rekent Chord mee) en
+    /// een lengte die in een geluidsbuffer past.
+    /// </summary>
+    public static bool CanDo(MusicPiece piece)
+        => piece.Bpm > 0 && piece.Progression.Length > 0 && piece.Progression.All(d => d >= 1)
+           && piece.Progression.Length * 4 * 60.0 / piece.Bpm * Rate < Array.MaxLength;
+
     /// <summary>De instrumenten die een MIDI-melodie kunnen zingen (slagwerk zingt niet).</summary>
     public static IEnumerable<Instrument> MelodyInstruments =>
         Enum.GetValues<Instrument>().Where(i => i != Instrument.Slagwerk);

@@ -252,11 +252,9 @@ public static class Pipeline
     public static async Task<(string Video, string Thumb)> MotionPreviewAsync(MotionTemplate template, OutputFormat format,
         CancellationToken ct = default)
     {
-        var folder = Path.Combine(Paths.DataFolder, "Voorbeelden", VideoStyle.Suffix(format));
-        var video = Path.Combine(folder, SafeName(template.Name) + ".mp4");
-        var thumb = Path.ChangeExtension(video, ".png");
+        var (video, thumb) = MotionPreviewFiles(template, format);
         if (File.Exists(video) && File.Exists(thumb)) return (video, thumb);
-        Directory.CreateDirectory(folder);
+        Directory.CreateDirectory(Path.GetDirectoryName(video)!);
         var style = template.Look.Clone();
         style.Format = format;
         style = await WithMusicAsync(style, ct);
@@ -281,6 +279,13 @@ public static class Pipeline
         }
         finally { TryDelete(work); }
         return (video, thumb);
+    }
+
+    /// <summary>Where the preview video and thumbnail of a template in this format are kept.</summary>
+    public static (string Video, string Thumb) MotionPreviewFiles(MotionTemplate template, OutputFormat format)
+    {
+        var video = Path.Combine(Paths.DataFolder, "Voorbeelden", VideoStyle.Suffix(format), SafeName(template.Name) + ".mp4");
+        return (video, Path.ChangeExtension(video, ".png"));
     }
 
     /// <summary>A stock clip by name made into a file in this format, or null for no (known) clip.</summary>

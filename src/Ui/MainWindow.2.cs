@@ -210,7 +210,7 @@ public partial class MainWindow : Window
 
     // ---- Opbouw van het paneel --------------------------------------------
 
-    void Section(string title, string hint, bool first = false)
+    void Section(string title, string? hint = null, bool first = false)
     {
         Panel.Children.Add(new TextBlock { Text = title, Style = (Style)FindResource("PanelHeader"),
             Margin = new Thickness(0, first ? 0 : 24, 0, 4) });
@@ -287,7 +287,7 @@ public partial class MainWindow : Window
         return button;
     }
 
-    void FileRow(string label, string current, Action<string> set, string filter, string hint)
+    void FileRow(string label, string? current, Action<string?> set, string filter, string? hint = null)
     {
         var name = new TextBlock { Text = string.IsNullOrEmpty(current) ? "Geen" : Path.GetFileName(current),
             VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(8, 0, 4, 0),

@@ -378,7 +378,7 @@ public partial class MainWindow
         // -- Filters en zoeken -----------------------------------------------
         var format = Row(Label("Formaat"));
         foreach (var (f, text) in new[] { (OutputFormat.Staand, "Staand"), (OutputFormat.Liggend, "Liggend"), (OutputFormat.Vierkant, "Vierkant") })
-            format.Children.Add(Choice(text, project.Style.Format == f, () => { project.Style.Format = f; project.Motion!.SinceRender = null; ShowResult(project); }));
+            format.Children.Add(Choice(text, project.Style.Format == f, () => { project.Style.Format = f; ShowResult(project); }));
         format.Children.Add(Button("Verras me", "Een willekeurig sjabloon bekijken", () =>
         {
             // The current template is excluded so Verras me always switches; this needs at least
@@ -386,11 +386,6 @@ public partial class MainWindow
             var all = MotionTemplates.All.Where(t => t.Name != (motionSelected ?? chosen.Name)).ToList();
             var pick = all[Random.Shared.Next(all.Count)];
             motionSelected = pick.Name;
-            // Slot contents and stock images are cleared because they belong to the previous
-            // template's layout.
-            project.Motion.Slots = null;
-            project.Motion.StockImages = null;
-            project.Motion.SinceRender = null;
             ShowResult(project);
         }));
 

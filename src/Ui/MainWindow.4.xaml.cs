@@ -300,11 +300,18 @@ partial class MainWindow
 
     // The assistant runs one job at a time; heavy work also waits for the render queue.
 
-    async void RunAssistant(string what, Func<CancellationToken, Task> work, bool heavy = true)
+    async void RunAssistant(string what, Func<CancellationToken, Task> work, bool heavy = true, bool needsModel = false)
     {
         // Only one assistant task runs at a time. The project is captured here, so the save goes
         // to the project that started the work even if the user switches projects meanwhile.
         if (assistantBusy != null || project == null) return;
+        // Work for the language model says so at once when there is none, instead of waiting its turn first.
+        if (needsModel && Assistant.FindModel() == null)
+        {
+            assistantError = what + " lukte niet: er is nog geen taalmodel. Download het op het overzicht, onder “Nog klaarzetten”.";
+            BuildPanel();
+            return;
+        }
         var p = project;
         assistantBusy = what;
         assistantError = null;

@@ -159,7 +159,7 @@ public partial class MainWindow : Window
     // A click that ends a selection does not jump, and there is nothing to jump to before a video
     // with a plan exists.
     if (!TranscriptBox.Selection.IsEmpty || project?.RenderedPlan is not { } plan || Player.Source == null) return;
-    if (TranscriptBox.GetPositionFromPoint(e.GetPosition(TranscriptBox), snap: true)?.Parent is not Run { } run
+    if (TranscriptBox.GetPositionFromPoint(e.GetPosition(TranscriptBox), snapToText: true)?.Parent is not Run { } run
       || !pieceOf.TryGetValue(run, out var piece) || piece.Word is not { } word
       || plan.ToOutput(word.Start) is not { } at) return;
     Player.Position = InVideo(at);

@@ -335,7 +335,7 @@ public partial class MainWindow
             // Ready-made clips are matched by file name only, because the folder may belong to a
             // different format than the current one.
             var chosen = own && Path.GetFileName(current) == BeeldKist.Core.StockClips.FileName(clip);
-            row.Children.Add(Choice(clip.Name, chosen, () => set(clip.File)));
+            row.Children.Add(Choice(clip.Name, chosen, () => _ = UseClip(clip, set)));
         }
 
         // Any other non-empty path is a file of the user's own and is shown by name next to the

@@ -1,3 +1,4 @@
+using System.IO;
 using BeeldKist.Core;
 using ZenreTec;
 
