@@ -57,7 +57,7 @@ public static class Pipeline
         {
             var look = style.Clone();
             look.Format = formats[i];
-            var output = Path.Combine(Paths.OutputFolder, $"{project.Name} - {VideoStyle.Suffix(formats[i])}.mp4");
+            var output = Path.Combine(Paths.OutputFolder, $"{SafeName(project.Name)} - {VideoStyle.Suffix(formats[i])}.mp4");
             Directory.CreateDirectory(Paths.OutputFolder);
             var work = Paths.NewWorkFolder();
             try
@@ -111,7 +111,7 @@ public static class Pipeline
         {
             var style = project.Style.Clone();
             style.Format = format;
-            var output = Path.Combine(Paths.OutputFolder, $"{project.Name} - omslag {VideoStyle.Suffix(format)}.jpg");
+            var output = Path.Combine(Paths.OutputFolder, $"{SafeName(project.Name)} - omslag {VideoStyle.Suffix(format)}.jpg");
             Directory.CreateDirectory(Paths.OutputFolder);
             var work = Paths.NewWorkFolder();
             try
@@ -303,7 +303,7 @@ public static class Pipeline
         return look;
     }
 
-    /// <summary>A name that every file system takes (a verse reference has a colon).</summary>
+    /// <summary>A name that every file system takes (a verse reference has a colon, a clip title may have a slash).</summary>
     private static string SafeName(string name)
         => string.Concat(name.Select(c => c == ':' || Path.GetInvalidFileNameChars().Contains(c) ? '.' : c));
 

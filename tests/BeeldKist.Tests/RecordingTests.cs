@@ -56,8 +56,11 @@ public class RecordingTests(RecordingFixture fixture) : IClassFixture<RecordingF
         var style = Plain();
         style.Speed = 1.25;
         var project = await Pipeline.AnalyzeAsync(fixture.Recording, style);
+        // A clip title from the assistant may hold what a file name may not.
+        project.Name = "Genade/geschenk: deel 1";
         await Pipeline.RenderAsync(project);
 
+        Assert.Equal(Paths.OutputFolder, Path.GetDirectoryName(project.OutputVideo));
         var first = await TestSupport.Seconds(project.OutputVideo!);
         Assert.InRange(first, (await VideoRenderer.TotalDurationAsync(project.Style, project.Plan, default)).TotalSeconds - 0.15,
             (await VideoRenderer.TotalDurationAsync(project.Style, project.Plan, default)).TotalSeconds + 0.15);
