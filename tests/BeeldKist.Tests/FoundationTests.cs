@@ -42,6 +42,16 @@ public class FoundationTests
     }
 
     [Fact]
+    public void The_music_panel_offers_the_pieces_that_can_be_made()
+    {
+        Assert.All(MusicMaker.Pieces, p => Assert.True(MusicMaker.CanDo(p), p.Name));
+        var piece = MusicMaker.Pieces[0];
+        Assert.False(MusicMaker.CanDo(piece with { Bpm = 0 }));
+        Assert.False(MusicMaker.CanDo(piece with { Progression = [] }));
+        Assert.False(MusicMaker.CanDo(piece with { Progression = [1, 0, 4] }));
+    }
+
+    [Fact]
     public async Task A_midi_file_is_played_for_its_length()
     {
         // Two quarter notes at 120 beats a minute: one second, the piano's tail of 2.5 s and the echo.

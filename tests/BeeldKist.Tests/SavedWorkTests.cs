@@ -31,6 +31,17 @@ public class SavedWorkTests
     }
 
     [Fact]
+    public void The_template_search_looks_in_name_description_and_category()
+    {
+        var style = new VideoStyle { Name = "Vers van de dag", Description = "Rustig en warm", Category = "Bijbelvers" };
+        Assert.True(style.Matches(""));
+        Assert.True(style.Matches(" van DE "));
+        Assert.True(style.Matches("warm"));
+        Assert.True(style.Matches("bijbel"));
+        Assert.False(style.Matches("kerst"));
+    }
+
+    [Fact]
     public void An_import_of_a_taken_name_gets_a_number()
     {
         var file = Path.Combine(TestSupport.NewFolder(), "gedeeld.json");
