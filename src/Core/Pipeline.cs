@@ -64,7 +64,7 @@ public static class Pipeline
             {
                 // Each format is an equal share of the video stage.
                 int part = i;
-                encoder = await VideoRenderer.RenderAsync(NewJob(project, plan, look, work, output),
+                encoder = await VideoRenderer.RenderAsync(NewJob(project, plan, look, project.Title, work, output),
                     f => progress?.Report(new(Stage.Video, (part + f) / formats.Count)), ct);
             }
             finally { TryDelete(work); }
@@ -88,10 +88,10 @@ public static class Pipeline
         progress?.Report(new(Stage.Video, 1));
     }
 
-    private static RenderJob NewJob(VideoProject project, CutPlan plan, VideoStyle style, string work, string output) => new()
+    private static RenderJob NewJob(VideoProject project, CutPlan plan, VideoStyle style, string? title, string work, string output) => new()
     {
         Input = project.Input, Info = project.Info, Words = project.Words, Plan = plan, Track = project.Track,
-        Style = style, Title = project.Title, Verses = project.Verses, Inserts = project.Inserts,
+        Style = style, Title = title, Verses = project.Verses, Inserts = project.Inserts,
         WorkDir = work, Output = output,
     };
 
@@ -116,12 +116,7 @@ public static class Pipeline
             var work = Paths.NewWorkFolder();
             try
             {
-                var job = NewJob(project, plan, style, work, output);
-                await VideoRenderer.RenderCoverAsync(new RenderJob
-                {
-                    Input = job.Input, Info = job.Info, Words = job.Words, Plan = plan, Track = job.Track,
-                    Style = style, Title = title, WorkDir = work, Output = output,
-                }, source, size, ct);
+                await VideoRenderer.RenderCoverAsync(NewJob(project, plan, style, title, work, output), source, size, ct);
             }
             finally { TryDelete(work); }
             covers.Add(output);
@@ -198,13 +193,15 @@ public static class Pipeline
     /// </summary>
     public static double MotionSeconds(MotionTemplate template, VideoStyle look, int mediaCount, double pace = 1)
     {
-        var fill = new MotionFill { Pace = pace };
-        var slots = template.SlotsFor(Math.Max(1, mediaCount)).Select((s, i) => fill.Apply(s, i)).ToList();
-        var main = VideoRenderer.MotionLength(slots, BpmOf(look));
+        var main = VideoRenderer.MotionLength(SlotsOf(template, new MotionFill { Pace = pace }, mediaCount), BpmOf(look));
         var parts = new[] { template.Intro, template.Outro }
             .Select(n => n is null ? null : StockClips.Find(n)).OfType<StockClip>().ToList();
         return main + parts.Sum(c => c.Length) - VideoRenderer.PartOverlap(look).TotalSeconds * parts.Count;
     }
+
+    /// <summary>A slot per medium, each with the fill's pace and choices: the same for the length and the render.</summary>
+    private static List<MotionSlot> SlotsOf(MotionTemplate template, MotionFill fill, int mediaCount)
+        => template.SlotsFor(Math.Max(1, mediaCount)).Select((s, i) => fill.Apply(s, i)).ToList();
 
     /// <summary>Renders a template video from the project's media, texts and choices.</summary>
     public static async Task RenderMotionAsync(VideoProject project, IProgress<StageProgress>? progress = null,
@@ -217,7 +214,7 @@ public static class Pipeline
         var bpm = string.IsNullOrEmpty(project.Style.MusicFile)
             ? BpmOf(style)
             : await BeatDetector.EstimateBpmAsync(project.Style.MusicFile, ct) ?? BpmOf(style);
-        var slots = template.SlotsFor(Math.Max(1, fill.Media.Count)).Select((s, i) => fill.Apply(s, i)).ToList();
+        var slots = SlotsOf(template, fill, fill.Media.Count);
         var media = new List<string>();
         for (int i = 0; i < slots.Count; i++)
             media.Add(i < fill.Media.Count && File.Exists(fill.Media[i]) ? fill.Media[i]!
