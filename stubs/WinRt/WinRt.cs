@@ -144,7 +144,7 @@ namespace Windows.Media.SpeechSynthesis
         public string Language => language;
     }
 
-    public enum SpeechAppendedSilence { Default, Min }
+    public enum SpeechAppendedSilence { Default }
 
     public sealed class SpeechSynthesizerOptions
     {

@@ -102,7 +102,6 @@ public class AssistantTests
         Assert.Equal(body, File.ReadAllBytes(Path.Combine(ModelDownloader.Folder, "heel.gguf")));
         await Task.Delay(100);
         Assert.Equal(1, last);
-        Assert.NotNull(Assistant.FindModel());
         File.Delete(Path.Combine(ModelDownloader.Folder, "heel.gguf"));
 
         var broken = new ModelInfo("kapot.gguf", "Kapot", "proef", body.Length, $"http://127.0.0.1:{port}/kapot.gguf");

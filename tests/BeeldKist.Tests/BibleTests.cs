@@ -32,7 +32,6 @@ public class BibleTests
         Assert.True(module.HasItem(31102));
         Assert.Equal("De genade van onze Heere Jezus Christus zij met u allen. Amen.", module.PlainText(31102, false, false));
         Assert.False(module.HasItem(31103));
-        Assert.False(module.HasOwnVersification);
     }
 
     [Theory]

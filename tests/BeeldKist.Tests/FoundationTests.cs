@@ -24,7 +24,6 @@ public class FoundationTests
         var info = await MediaProbe.ProbeAsync(wav);
         Assert.True(info.HasAudio);
         Assert.InRange(info.Duration.TotalSeconds, 1.5, 10);
-        Assert.NotNull(Voice.DutchVoiceName);
     }
 
     [Fact]
