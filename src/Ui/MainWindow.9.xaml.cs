@@ -33,6 +33,8 @@ public partial class MainWindow
             undo.Clear();
             motionUndo.Clear();
             motionState = null;
+            // The state as shown is the baseline, so the first change can be undone.
+            RememberMotion();
             assistantError = null;
             coverTitle = null;
         }

@@ -61,6 +61,11 @@ public static class ZenreTecTheme
             new Setter(Control.BorderBrushProperty, new DynamicResourceExtension("AccentBrush")),
         } });
         resources["Chip"] = chip;
+        // Controls without a named style follow the palette too (the transcript, the plain buttons).
+        foreach (var type in new[] { typeof(TextBox), typeof(RichTextBox) })
+            resources[type] = Style(type, (Control.BackgroundProperty, "SurfaceBrush"), (Control.ForegroundProperty, "TextBrush"),
+                (Control.BorderBrushProperty, "LineBrush"));
+        resources[typeof(Button)] = Button(typeof(Button), "PanelBrush", "TextBrush", "LineBrush");
 
         IsDark = dark;
         ThemeChanged?.Invoke(null, EventArgs.Empty);
