@@ -47,7 +47,9 @@ public static class Pipeline
     public static async Task RenderAsync(VideoProject project, IProgress<StageProgress>? progress = null,
         CancellationToken ct = default)
     {
+        // What is rendered is taken now: the window stays open for edits while the video is made.
         var plan = project.Plan;
+        var (rendered, title, verses, content) = (project.Style.Clone(), project.Title, project.VersesKey, project.ContentKey);
         var style = await WithMusicAsync(project.Style, ct);
         var speed = Math.Clamp(style.Speed, 0.5, 2);
         var formats = new[] { style.Format }.Concat(style.AlsoFormats).Distinct().ToList();
@@ -64,7 +66,7 @@ public static class Pipeline
             {
                 // Each format is an equal share of the video stage.
                 int part = i;
-                encoder = await VideoRenderer.RenderAsync(NewJob(project, plan, look, project.Title, work, output),
+                encoder = await VideoRenderer.RenderAsync(NewJob(project, plan, look, title, work, output),
                     f => progress?.Report(new(Stage.Video, (part + f) / formats.Count)), ct);
             }
             finally { TryDelete(work); }
@@ -79,10 +81,10 @@ public static class Pipeline
         project.ExtraOutputs = outputs.Skip(1).ToList();
         project.Encoder = encoder;
         project.RenderedPlan = plan;
-        project.RenderedStyle = project.Style.Clone();
-        project.RenderedTitle = project.Title;
-        project.RenderedVerses = project.VersesKey;
-        project.RenderedContent = project.ContentKey;
+        project.RenderedStyle = rendered;
+        project.RenderedTitle = title;
+        project.RenderedVerses = verses;
+        project.RenderedContent = content;
         project.RenderedSpeed = speed;
         project.RenderedIntro = intro;
         progress?.Report(new(Stage.Video, 1));
@@ -153,6 +155,7 @@ public static class Pipeline
         CancellationToken ct = default)
     {
         var verse = project.Verse!;
+        var (rendered, key) = (project.Style.Clone(), verse.Key);
         var style = await WithMusicAsync(project.Style, ct);
         var work = Paths.NewWorkFolder();
         try
@@ -178,8 +181,8 @@ public static class Pipeline
             project.RenderedLength = (await MediaProbe.ProbeAsync(output, ct)).Duration;
         }
         finally { TryDelete(work); }
-        project.RenderedVerseVideo = verse.Key;
-        project.RenderedStyle = project.Style.Clone();
+        project.RenderedVerseVideo = key;
+        project.RenderedStyle = rendered;
         progress?.Report(new(Stage.Video, 1));
     }
 
@@ -203,11 +206,12 @@ public static class Pipeline
     private static List<MotionSlot> SlotsOf(MotionTemplate template, MotionFill fill, int mediaCount)
         => template.SlotsFor(Math.Max(1, mediaCount)).Select((s, i) => fill.Apply(s, i)).ToList();
 
-    /// <summary>Renders a template video from the project's media, texts and choices.</summary>
+    /// <summary>Renders a template video from the project's media, texts and choices, in each of its formats.</summary>
     public static async Task RenderMotionAsync(VideoProject project, IProgress<StageProgress>? progress = null,
         CancellationToken ct = default)
     {
         var fill = project.Motion!;
+        var (rendered, key) = (project.Style.Clone(), fill.Key);
         var template = MotionTemplates.Find(fill.Template);
         var style = await WithMusicAsync(project.Style, ct);
         // Own music sets its own tempo; the built-in piece has its tempo written down.
@@ -215,30 +219,42 @@ public static class Pipeline
             ? BpmOf(style)
             : await BeatDetector.EstimateBpmAsync(project.Style.MusicFile, ct) ?? BpmOf(style);
         var slots = SlotsOf(template, fill, fill.Media.Count);
-        var media = new List<string>();
-        for (int i = 0; i < slots.Count; i++)
-            media.Add(i < fill.Media.Count && File.Exists(fill.Media[i]) ? fill.Media[i]!
-                : await StockFileAsync(template.SampleFor(i), style.Format, ct) ?? throw new FileNotFoundException($"Geen beeld voor vakje {i + 1}."));
+        var own = slots.Select((_, i) => i < fill.Media.Count && File.Exists(fill.Media[i]) ? fill.Media[i] : null).ToList();
         var texts = slots.Select((s, i) => i < fill.Texts.Count ? fill.Texts[i] : s.Text).ToList();
+        var (intro, outro) = (fill.Intro ?? template.Intro, fill.Outro ?? template.Outro);
 
+        var formats = new[] { style.Format }.Concat(style.AlsoFormats).Distinct().ToList();
+        var outputs = new List<string>();
         Directory.CreateDirectory(Paths.OutputFolder);
-        var output = Path.Combine(Paths.OutputFolder, $"{SafeName(project.Name)} - {VideoStyle.Suffix(style.Format)}.mp4");
-        var work = Paths.NewWorkFolder();
-        try
+        for (int f = 0; f < formats.Count; f++)
         {
-            project.Encoder = await VideoRenderer.RenderMotionAsync(new MotionJob
+            var look = style.Clone();
+            look.Format = formats[f];
+            // Empty slots get the template's sample in this format.
+            var media = new List<string>();
+            for (int i = 0; i < slots.Count; i++)
+                media.Add(own[i] ?? await StockFileAsync(template.SampleFor(i), look.Format, ct) ?? throw new FileNotFoundException($"Geen beeld voor vakje {i + 1}."));
+            var output = Path.Combine(Paths.OutputFolder, $"{SafeName(project.Name)} - {VideoStyle.Suffix(look.Format)}.mp4");
+            var work = Paths.NewWorkFolder();
+            try
             {
-                Style = style, Slots = slots, Media = media, Texts = texts, Bpm = bpm,
-                IntroFile = await StockFileAsync(fill.Intro ?? template.Intro, style.Format, ct),
-                OutroFile = await StockFileAsync(fill.Outro ?? template.Outro, style.Format, ct),
-                WorkDir = work, Output = output,
-            }, f => progress?.Report(new(Stage.Video, f)), ct);
+                int part = f;
+                project.Encoder = await VideoRenderer.RenderMotionAsync(new MotionJob
+                {
+                    Style = look, Slots = slots, Media = media, Texts = texts, Bpm = bpm,
+                    IntroFile = await StockFileAsync(intro, look.Format, ct),
+                    OutroFile = await StockFileAsync(outro, look.Format, ct),
+                    WorkDir = work, Output = output,
+                }, x => progress?.Report(new(Stage.Video, (part + x) / formats.Count)), ct);
+            }
+            finally { TryDelete(work); }
+            outputs.Add(output);
         }
-        finally { TryDelete(work); }
-        project.OutputVideo = output;
-        project.RenderedLength = (await MediaProbe.ProbeAsync(output, ct)).Duration;
-        project.RenderedMotion = fill.Key;
-        project.RenderedStyle = project.Style.Clone();
+        project.OutputVideo = outputs[0];
+        project.ExtraOutputs = outputs.Skip(1).ToList();
+        project.RenderedLength = (await MediaProbe.ProbeAsync(outputs[0], ct)).Duration;
+        project.RenderedMotion = key;
+        project.RenderedStyle = rendered;
         progress?.Report(new(Stage.Video, 1));
     }
 

@@ -839,9 +839,9 @@ public static class VideoRenderer
         await File.WriteAllLinesAsync(Path.Combine(job.WorkDir, "crop.cmd"),
             CropCommands(job), ct);
         // The poster grabs the frame at source time; with Frame using sendcmd, the crop.cmd file
-        // must be written before this runs.
+        // must be written before this runs. The frame rate comes after the crop, as in the main render.
         var poster =
-            $"fps={Fps},{Frame(job, "0:v")},"
+            $"{Frame(job, "0:v")},fps={Fps},"
             + $"trim=start={Sec(source)},"
             + "setpts=PTS-STARTPTS" + Grade(job.Style) + ","
             + $"subtitles=omslag.ass:fontsdir=fonts{(size is { } s ? $",scale={s.W}:{s.H}:flags=lanczos" : "")}[v]";

@@ -23,10 +23,13 @@ public class MotionTests
         for (int m = 0; m < media.Length; m++) project.Motion!.Media[m] = media[m];
         project.UseMotionTemplate(MotionTemplates.Find(project.Motion!.Template));
         project.Motion.Pace = 0.5;
+        project.Style.AlsoFormats = [OutputFormat.Staand];
         await Pipeline.RenderMotionAsync(project);
 
         var info = await MediaProbe.ProbeAsync(project.OutputVideo!);
         Assert.Equal((1080, 1080), (info.Width, info.Height));
+        var upright = await MediaProbe.ProbeAsync(Assert.Single(project.ExtraOutputs));
+        Assert.Equal((1080, 1920), (upright.Width, upright.Height));
         var expected = Pipeline.MotionSeconds(template, project.Style, 3, 0.5);
         Assert.InRange(info.Duration.TotalSeconds, expected - 0.2, expected + 0.2);
         Assert.Equal(info.Duration, project.RenderedLength);

@@ -72,7 +72,12 @@ public class RecordingTests(RecordingFixture fixture) : IClassFixture<RecordingF
         // Cutting two words makes the project changed, and the next render shorter and unchanged.
         foreach (var w in project.Words.Take(2)) w.Removed = true;
         Assert.True(project.IsChanged);
-        await Pipeline.RenderAsync(project);
+        // A title typed while the video is made is not in it.
+        var (render, title) = (Pipeline.RenderAsync(project), project.Title);
+        project.Title = "Anders";
+        await render;
+        Assert.True(project.IsChanged);
+        project.Title = title;
         Assert.False(project.IsChanged);
         Assert.True(await TestSupport.Seconds(project.OutputVideo!) < first - 0.3);
     }
@@ -81,15 +86,16 @@ public class RecordingTests(RecordingFixture fixture) : IClassFixture<RecordingF
     public async Task Inserts_other_formats_and_covers()
     {
         var style = Plain();
-        style.Format = OutputFormat.Liggend;
-        style.AlsoFormats = [OutputFormat.Vierkant];
+        style.AlsoFormats = [OutputFormat.Liggend];
         var project = await Pipeline.AnalyzeAsync(fixture.Recording, style);
+        // An emphasised word changes the crop's size (as --nadruk 0-0 does).
+        project.Words[0].Emphasis = true;
         var picture = await TestSupport.Ffmpeg("zon.png", "-f", "lavfi", "-i", "color=c=orange:s=320x240:d=1", "-frames:v", "1");
         project.Inserts.Add(new Insert { File = picture, Range = new TimeRange(project.Words[0].Start, project.Words[3].End) });
         await Pipeline.RenderAsync(project);
-        Assert.Equal((1920, 1080), ((await MediaProbe.ProbeAsync(project.OutputVideo!)).Width, (await MediaProbe.ProbeAsync(project.OutputVideo!)).Height));
-        var square = await MediaProbe.ProbeAsync(Assert.Single(project.ExtraOutputs));
-        Assert.Equal((1080, 1080), (square.Width, square.Height));
+        Assert.Equal((1080, 1920), ((await MediaProbe.ProbeAsync(project.OutputVideo!)).Width, (await MediaProbe.ProbeAsync(project.OutputVideo!)).Height));
+        var landscape = await MediaProbe.ProbeAsync(Assert.Single(project.ExtraOutputs));
+        Assert.Equal((1920, 1080), (landscape.Width, landscape.Height));
 
         // The orange picture is seen at the start of the video.
         var frame = Path.Combine(TestSupport.NewFolder(), "beeld.rgb");
@@ -100,6 +106,8 @@ public class RecordingTests(RecordingFixture fixture) : IClassFixture<RecordingF
 
         var covers = await Pipeline.MakeCoverAsync(project, TimeSpan.FromSeconds(1), "Genade");
         Assert.Equal(2, covers.Count);
+        var upright = await MediaProbe.ProbeAsync(covers[0]);
+        Assert.Equal((1080, 1920), (upright.Width, upright.Height));
         var youtube = await MediaProbe.ProbeAsync(covers[1]);
         Assert.Equal((1280, 720), (youtube.Width, youtube.Height));
         Assert.Equal(covers, project.Covers);
@@ -108,14 +116,26 @@ public class RecordingTests(RecordingFixture fixture) : IClassFixture<RecordingF
     [Fact]
     public async Task Without_a_speech_model_the_analysis_says_so()
     {
-        var away = fixture.Model + ".weg";
+        var (away, xdg) = (fixture.Model + ".weg", Environment.GetEnvironmentVariable("XDG_DATA_HOME"));
         File.Move(fixture.Model, away);
         try
         {
             var e = await Assert.ThrowsAsync<FileNotFoundException>(() => Pipeline.AnalyzeAsync(fixture.Recording, Plain()));
             Assert.StartsWith("Er is nog geen spraakmodel.", e.Message);
+
+            // SpraakKist's model, in its data folder (the local application data, here XDG_DATA_HOME), is used.
+            var data = TestSupport.NewFolder();
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
+            var theirs = Path.Combine(data, "SpraakKist", "Modellen", ModelDownloader.Speech.FileName);
+            Directory.CreateDirectory(Path.GetDirectoryName(theirs)!);
+            File.Copy(away, theirs);
+            Assert.Equal(theirs, ModelFinder.Find());
         }
-        finally { File.Move(away, fixture.Model); }
+        finally
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", xdg);
+            File.Move(away, fixture.Model);
+        }
     }
 
     [Fact]
@@ -124,9 +144,14 @@ public class RecordingTests(RecordingFixture fixture) : IClassFixture<RecordingF
         var parent = VideoProject.NewVerse(Plain());
         parent.Kind = ProjectKind.LangeVideo;
         parent.Name = "Preek";
+        parent.Words.AddRange(new[] { "Genade", "is", "een", "geschenk." }.Select((t, i) =>
+            new Word { Text = t, Start = TimeSpan.FromSeconds(40 + i), End = TimeSpan.FromSeconds(40.8 + i) }));
         var range = new TimeRange(TimeSpan.FromSeconds(30), TimeSpan.FromSeconds(70));
         var clip = Pipeline.MakeClip(parent, new ClipSuggestion { Title = "Genade", Range = range }, Templates.BuiltIn[0]);
         Assert.Equal((ProjectKind.Clip, range, parent.Id, "Preek - Genade"), (clip.Kind, clip.Window, clip.ParentId, clip.Name));
+        // The clip's cuts are its own: the long video keeps its words.
+        clip.Words[1].Removed = true;
+        Assert.False(parent.Words[1].Removed);
     }
 }
 
