@@ -1,5 +1,7 @@
 using System.IO;
+using System.Net;
 using System.Net.Http;
+using System.Net.Http.Headers;
 
 namespace BeeldKist.Core;
 
@@ -28,7 +30,8 @@ public static class ModelDownloader
         return missing;
     }
 
-    /// <summary>Downloadt het bestand naar een .part-bestand en verplaatst het pas als het volledig is.</summary>
+    /// <summary>Downloadt het bestand naar een .part-bestand en verplaatst het pas als het volledig is.
+    /// Een .part van een eerdere poging gaat verder waar hij gebleven was.</summary>
     public static async Task DownloadAsync(ModelInfo model, IProgress<double> progress, CancellationToken ct)
     {
         Directory.CreateDirectory(Folder);
@@ -40,16 +43,21 @@ public static class ModelDownloader
         using var http = new HttpClient { Timeout = TimeSpan.FromHours(4) };
         // ResponseHeadersRead streams the body instead of buffering gigabytes in memory before the
         // copy starts.
-        using var response = await http.GetAsync(model.Url, HttpCompletionOption.ResponseHeadersRead, ct);
+        long have = File.Exists(temp) ? new FileInfo(temp).Length : 0;
+        using var request = new HttpRequestMessage(HttpMethod.Get, model.Url);
+        if (have > 0) request.Headers.Range = new RangeHeaderValue(have, null);
+        using var response = await http.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, ct);
         response.EnsureSuccessStatusCode();
+        // A server that ignores the range sends the whole file again.
+        if (response.StatusCode != HttpStatusCode.PartialContent) have = 0;
         // Falls back to the listed size when the server sends no Content-Length, so progress still
         // moves.
-        var total = response.Content.Headers.ContentLength ?? model.Bytes;
+        var total = have + (response.Content.Headers.ContentLength ?? model.Bytes - have);
 
         await using var source = await response.Content.ReadAsStreamAsync(ct);
-        await using var output = File.Create(temp);
+        await using var output = new FileStream(temp, have > 0 ? FileMode.Append : FileMode.Create);
         var buffer = new byte[1 << 16];
-        long read = 0;
+        long read = have;
         while (true)
         {
             var n = await source.ReadAsync(buffer, ct);

@@ -77,22 +77,29 @@ public class AssistantTests
     }
 
     [Fact]
-    public async Task A_download_arrives_whole_and_a_broken_one_leaves_no_model()
+    public async Task A_download_arrives_whole_and_a_broken_one_goes_on_where_it_stopped()
     {
         var body = Enumerable.Range(0, 300_000).Select(i => (byte)i).ToArray();
         int port = Random.Shared.Next(20000, 60000);
         using var listener = new HttpListener();
         listener.Prefixes.Add($"http://127.0.0.1:{port}/");
         listener.Start();
+        var ranges = new List<string?>();
         var serving = Task.Run(async () =>
         {
-            for (int request = 0; request < 2; request++)
+            for (int request = 0; request < 3; request++)
             {
                 var context = await listener.GetContextAsync();
-                bool broken = context.Request.Url!.AbsolutePath.Contains("kapot");
-                context.Response.ContentLength64 = body.Length;
-                await context.Response.OutputStream.WriteAsync(body.AsMemory(0, broken ? body.Length / 3 : body.Length));
-                if (broken) context.Response.Abort(); else context.Response.Close();
+                // The first try of "kapot" breaks off; a later one asks for the rest ("bytes=N-").
+                var range = context.Request.Headers["Range"];
+                ranges.Add(range);
+                int from = range is null ? 0 : int.Parse(range[6..^1]);
+                bool broken = request == 1;
+                if (range is not null) context.Response.StatusCode = 206;
+                context.Response.ContentLength64 = body.Length - from;
+                await context.Response.OutputStream.WriteAsync(body.AsMemory(from, broken ? body.Length / 3 : body.Length - from));
+                // The client has the first third before the connection breaks.
+                if (broken) { await Task.Delay(200); context.Response.Abort(); } else context.Response.Close();
             }
         });
 
@@ -107,6 +114,11 @@ public class AssistantTests
         var broken = new ModelInfo("kapot.gguf", "Kapot", "proef", body.Length, $"http://127.0.0.1:{port}/kapot.gguf");
         await Assert.ThrowsAnyAsync<Exception>(() => ModelDownloader.DownloadAsync(broken, new Progress<double>(), default));
         Assert.False(File.Exists(Path.Combine(ModelDownloader.Folder, "kapot.gguf")));
+        var part = new FileInfo(Path.Combine(ModelDownloader.Folder, "kapot.gguf.part")).Length;
+        Assert.True(part > 0);
+        await ModelDownloader.DownloadAsync(broken, new Progress<double>(), default);
+        Assert.Equal(body, File.ReadAllBytes(Path.Combine(ModelDownloader.Folder, "kapot.gguf")));
         await serving;
+        Assert.Equal([null, null, $"bytes={part}-"], ranges);
     }
 }
