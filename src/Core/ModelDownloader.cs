@@ -41,11 +41,11 @@ public static class ModelDownloader
         // The four-hour timeout covers the whole body read, since the default of 100 seconds would
         // abort a multi-gigabyte download.
         using var http = new HttpClient { Timeout = TimeSpan.FromHours(4) };
-        // ResponseHeadersRead streams the body instead of buffering gigabytes in memory before the
-        // copy starts.
         long have = File.Exists(temp) ? new FileInfo(temp).Length : 0;
         using var request = new HttpRequestMessage(HttpMethod.Get, model.Url);
         if (have > 0) request.Headers.Range = new RangeHeaderValue(have, null);
+        // ResponseHeadersRead streams the body instead of buffering gigabytes in memory before the
+        // copy starts.
         using var response = await http.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, ct);
         response.EnsureSuccessStatusCode();
         // A server that ignores the range sends the whole file again.
