@@ -113,11 +113,13 @@ public class AssistantTests
 
         var broken = new ModelInfo("kapot.gguf", "Kapot", "proef", body.Length, $"http://127.0.0.1:{port}/kapot.gguf");
         await Assert.ThrowsAnyAsync<Exception>(() => ModelDownloader.DownloadAsync(broken, new Progress<double>(), default));
-        Assert.False(File.Exists(Path.Combine(ModelDownloader.Folder, "kapot.gguf")));
-        var part = new FileInfo(Path.Combine(ModelDownloader.Folder, "kapot.gguf.part")).Length;
+        var kapot = Path.Combine(ModelDownloader.Folder, "kapot.gguf");
+        Assert.False(File.Exists(kapot));
+        var part = new FileInfo(kapot + ".part").Length;
         Assert.True(part > 0);
         await ModelDownloader.DownloadAsync(broken, new Progress<double>(), default);
-        Assert.Equal(body, File.ReadAllBytes(Path.Combine(ModelDownloader.Folder, "kapot.gguf")));
+        Assert.Equal(body, File.ReadAllBytes(kapot));
+        File.Delete(kapot);
         await serving;
         Assert.Equal([null, null, $"bytes={part}-"], ranges);
     }
