@@ -52,34 +52,13 @@ public static class Pipeline
         var (rendered, title, verses, content) = (project.Style.Clone(), project.Title, project.VersesKey, project.ContentKey);
         var style = await WithMusicAsync(project.Style, ct);
         var speed = Math.Clamp(style.Speed, 0.5, 2);
-        var formats = new[] { style.Format }.Concat(style.AlsoFormats).Distinct().ToList();
-        var outputs = new List<string>();
-        string? encoder = null;
-        for (int i = 0; i < formats.Count; i++)
-        {
-            var look = style.Clone();
-            look.Format = formats[i];
-            var output = Path.Combine(Paths.OutputFolder, $"{SafeName(project.Name)} - {VideoStyle.Suffix(formats[i])}.mp4");
-            Directory.CreateDirectory(Paths.OutputFolder);
-            var work = Paths.NewWorkFolder();
-            try
-            {
-                // Each format is an equal share of the video stage.
-                int part = i;
-                encoder = await VideoRenderer.RenderAsync(NewJob(project, plan, look, title, work, output),
-                    f => progress?.Report(new(Stage.Video, (part + f) / formats.Count)), ct);
-            }
-            finally { TryDelete(work); }
-            outputs.Add(output);
-        }
+        await RenderFormatsAsync(project, style, progress, async (look, work, output, report) =>
+            project.Encoder = await VideoRenderer.RenderAsync(NewJob(project, plan, look, title, work, output), report, ct));
 
         var intro = await VideoRenderer.IntroDurationAsync(style, ct);
-        await File.WriteAllTextAsync(Path.ChangeExtension(outputs[0], ".srt"),
+        await File.WriteAllTextAsync(Path.ChangeExtension(project.OutputVideo!, ".srt"),
             SubtitleWriter.ToSrt(project.Words, plan, style, speed, intro), ct);
 
-        project.OutputVideo = outputs[0];
-        project.ExtraOutputs = outputs.Skip(1).ToList();
-        project.Encoder = encoder;
         project.RenderedPlan = plan;
         project.RenderedStyle = rendered;
         project.RenderedTitle = title;
@@ -88,6 +67,31 @@ public static class Pipeline
         project.RenderedSpeed = speed;
         project.RenderedIntro = intro;
         progress?.Report(new(Stage.Video, 1));
+    }
+
+    /// <summary>
+    /// Renders the style's format, then its other formats, into the output folder: each in a work folder of
+    /// its own and with an equal share of the video stage. Sets the project's output files.
+    /// </summary>
+    private static async Task RenderFormatsAsync(VideoProject project, VideoStyle style, IProgress<StageProgress>? progress,
+        Func<VideoStyle, string, string, Action<double>, Task> render)
+    {
+        var formats = new[] { style.Format }.Concat(style.AlsoFormats).Distinct().ToList();
+        var outputs = new List<string>();
+        Directory.CreateDirectory(Paths.OutputFolder);
+        for (int i = 0; i < formats.Count; i++)
+        {
+            var look = style.Clone();
+            look.Format = formats[i];
+            var output = Path.Combine(Paths.OutputFolder, $"{SafeName(project.Name)} - {VideoStyle.Suffix(look.Format)}.mp4");
+            var work = Paths.NewWorkFolder();
+            int part = i;
+            try { await render(look, work, output, f => progress?.Report(new(Stage.Video, (part + f) / formats.Count))); }
+            finally { TryDelete(work); }
+            outputs.Add(output);
+        }
+        project.OutputVideo = outputs[0];
+        project.ExtraOutputs = outputs.Skip(1).ToList();
     }
 
     private static RenderJob NewJob(VideoProject project, CutPlan plan, VideoStyle style, string? title, string work, string output) => new()
@@ -223,36 +227,21 @@ public static class Pipeline
         var texts = slots.Select((s, i) => i < fill.Texts.Count ? fill.Texts[i] : s.Text).ToList();
         var (intro, outro) = (fill.Intro ?? template.Intro, fill.Outro ?? template.Outro);
 
-        var formats = new[] { style.Format }.Concat(style.AlsoFormats).Distinct().ToList();
-        var outputs = new List<string>();
-        Directory.CreateDirectory(Paths.OutputFolder);
-        for (int f = 0; f < formats.Count; f++)
+        await RenderFormatsAsync(project, style, progress, async (look, work, output, report) =>
         {
-            var look = style.Clone();
-            look.Format = formats[f];
             // Empty slots get the template's sample in this format.
             var media = new List<string>();
             for (int i = 0; i < slots.Count; i++)
                 media.Add(own[i] ?? await StockFileAsync(template.SampleFor(i), look.Format, ct) ?? throw new FileNotFoundException($"Geen beeld voor vakje {i + 1}."));
-            var output = Path.Combine(Paths.OutputFolder, $"{SafeName(project.Name)} - {VideoStyle.Suffix(look.Format)}.mp4");
-            var work = Paths.NewWorkFolder();
-            try
+            project.Encoder = await VideoRenderer.RenderMotionAsync(new MotionJob
             {
-                int part = f;
-                project.Encoder = await VideoRenderer.RenderMotionAsync(new MotionJob
-                {
-                    Style = look, Slots = slots, Media = media, Texts = texts, Bpm = bpm,
-                    IntroFile = await StockFileAsync(intro, look.Format, ct),
-                    OutroFile = await StockFileAsync(outro, look.Format, ct),
-                    WorkDir = work, Output = output,
-                }, x => progress?.Report(new(Stage.Video, (part + x) / formats.Count)), ct);
-            }
-            finally { TryDelete(work); }
-            outputs.Add(output);
-        }
-        project.OutputVideo = outputs[0];
-        project.ExtraOutputs = outputs.Skip(1).ToList();
-        project.RenderedLength = (await MediaProbe.ProbeAsync(outputs[0], ct)).Duration;
+                Style = look, Slots = slots, Media = media, Texts = texts, Bpm = bpm,
+                IntroFile = await StockFileAsync(intro, look.Format, ct),
+                OutroFile = await StockFileAsync(outro, look.Format, ct),
+                WorkDir = work, Output = output,
+            }, report, ct);
+        });
+        project.RenderedLength = (await MediaProbe.ProbeAsync(project.OutputVideo!, ct)).Duration;
         project.RenderedMotion = key;
         project.RenderedStyle = rendered;
         progress?.Report(new(Stage.Video, 1));
