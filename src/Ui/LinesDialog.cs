@@ -26,29 +26,10 @@ public sealed class LinesDialog : Window
         DockPanel.SetDock(text, Dock.Top);
         panel.Children.Add(text);
 
-        var buttons = new StackPanel
-        {
-            Orientation = Orientation.Horizontal, HorizontalAlignment = System.Windows.HorizontalAlignment.Right,
-            Margin = new Thickness(0, 14, 0, 0),
-        };
-        DockPanel.SetDock(buttons, Dock.Bottom);
         // Not the default button, so Enter inserts a newline in the text box instead of closing
         // the dialog.
-        var save = new Button
-        {
-            Content = "In de vakjes zetten", IsDefault = false,
-            Style = (Style)FindResource("PrimaryButton"),
-            Margin = new Thickness(0, 0, 8, 0), Padding = new Thickness(18, 6, 18, 6),
-        };
-        // Setting DialogResult closes the dialog and makes ShowDialog return true.
-        save.Click += (_, _) => { DialogResult = true; };
-        var cancel = new Button
-        {
-            Content = "Annuleren", IsCancel = true,
-            Style = (Style)FindResource("ActionButton"), Padding = new Thickness(18, 6, 18, 6),
-        };
-        buttons.Children.Add(save);
-        buttons.Children.Add(cancel);
+        var buttons = ButtonRow(this, "In de vakjes zetten", false, 14);
+        DockPanel.SetDock(buttons, Dock.Bottom);
         panel.Children.Add(buttons);
 
         // the list gets the fill — it is the thing you came here for
@@ -63,6 +44,32 @@ public sealed class LinesDialog : Window
 
         Content = panel;
         Loaded += (_, _) => box.Focus();
+    }
+
+    /// <summary>The confirm button and "Annuleren" at the foot of the small dialogs.</summary>
+    internal static StackPanel ButtonRow(Window dialog, string okText, bool isDefault, double top)
+    {
+        var buttons = new StackPanel
+        {
+            Orientation = Orientation.Horizontal, HorizontalAlignment = System.Windows.HorizontalAlignment.Right,
+            Margin = new Thickness(0, top, 0, 0),
+        };
+        var save = new Button
+        {
+            Content = okText, IsDefault = isDefault,
+            Style = (Style)dialog.FindResource("PrimaryButton"),
+            Margin = new Thickness(0, 0, 8, 0), Padding = new Thickness(18, 6, 18, 6),
+        };
+        // Setting DialogResult closes the dialog and makes ShowDialog return true.
+        save.Click += (_, _) => { dialog.DialogResult = true; };
+        var cancel = new Button
+        {
+            Content = "Annuleren", IsCancel = true,
+            Style = (Style)dialog.FindResource("ActionButton"), Padding = new Thickness(18, 6, 18, 6),
+        };
+        buttons.Children.Add(save);
+        buttons.Children.Add(cancel);
+        return buttons;
     }
 
     /// <summary>returns null when cancelled, otherwise the non-empty, trimmed lines</summary>

@@ -24,26 +24,8 @@ public sealed class NameDialog : Window
         box = new TextBox { Text = initial };
         panel.Children.Add(box);
 
-        var buttons = new StackPanel
-        {
-            Orientation = Orientation.Horizontal, HorizontalAlignment = System.Windows.HorizontalAlignment.Right,
-            Margin = new Thickness(0, 16, 0, 0),
-        };
         // The default button, so Enter in the box confirms.
-        var ok = new Button
-        {
-            Content = okText, IsDefault = true, Style = (Style)FindResource("PrimaryButton"),
-            Margin = new Thickness(0, 0, 8, 0), Padding = new Thickness(18, 6, 18, 6),
-        };
-        ok.Click += (_, _) => { DialogResult = true; };
-        var cancel = new Button
-        {
-            Content = "Annuleren", IsCancel = true,
-            Style = (Style)FindResource("ActionButton"), Padding = new Thickness(18, 6, 18, 6),
-        };
-        buttons.Children.Add(ok);
-        buttons.Children.Add(cancel);
-        panel.Children.Add(buttons);
+        panel.Children.Add(LinesDialog.ButtonRow(this, okText, true, 16));
 
         Content = panel;
         Loaded += (_, _) => { box.Focus(); box.SelectAll(); };

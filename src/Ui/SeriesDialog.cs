@@ -39,26 +39,9 @@ public sealed class SeriesDialog : Window
         DockPanel.SetDock(day, Dock.Top);
         panel.Children.Add(day);
 
-        var buttons = new StackPanel
-        {
-            Orientation = Orientation.Horizontal, HorizontalAlignment = System.Windows.HorizontalAlignment.Right,
-            Margin = new Thickness(0, 14, 0, 0),
-        };
-        DockPanel.SetDock(buttons, Dock.Bottom);
         // Not the default button, so Enter starts a new line in the box.
-        var make = new Button
-        {
-            Content = "Reeks maken", Style = (Style)FindResource("PrimaryButton"),
-            Margin = new Thickness(0, 0, 8, 0), Padding = new Thickness(18, 6, 18, 6),
-        };
-        make.Click += (_, _) => { DialogResult = true; };
-        var cancel = new Button
-        {
-            Content = "Annuleren", IsCancel = true,
-            Style = (Style)FindResource("ActionButton"), Padding = new Thickness(18, 6, 18, 6),
-        };
-        buttons.Children.Add(make);
-        buttons.Children.Add(cancel);
+        var buttons = LinesDialog.ButtonRow(this, "Reeks maken", false, 14);
+        DockPanel.SetDock(buttons, Dock.Bottom);
         panel.Children.Add(buttons);
 
         box = new TextBox
