@@ -34,13 +34,12 @@ static class Hebrew
                     cluster.Append(visual[++i]);
                 clusters.Add(cluster.ToString());
             }
-            else if (c != ' ')
+            else
             {
-                clusters.Add(c.ToString());         // verse number, punctuation
+                clusters.Add(c.ToString());         // space, verse number, punctuation
             }
         }
-        // Reversing whole clusters instead of characters keeps each mark behind its own letter;
-        // spaces were left out, so the words come back joined.
+        // Reversing whole clusters instead of characters keeps each mark behind its own letter.
         clusters.Reverse();
         return string.Concat(clusters);
     }

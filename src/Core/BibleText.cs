@@ -83,8 +83,8 @@ public static partial class BibleText
     {
         var visible = text.Split('\n').Where(l => !l.StartsWith("## ")).Select(l => l.Trim());
         var s = string.Join(" ", visible);
-        // This drops any digits glued to the end of a word, so a word that itself ends in digits
-        // loses them too.
+        // This drops the digits glued to the end of a word (a footnote mark); a number of its own
+        // keeps them.
         s = Footnote().Replace(s, "");
         return Spaces().Replace(s, " ").Trim();
     }
@@ -285,7 +285,7 @@ public static partial class BibleText
 
     [GeneratedRegex("^(\\d{1,3})[:.](\\d{1,3})(?:[-–](\\d{1,3}))?$")]
     private static partial Regex ChapterVerse();
-    [GeneratedRegex("(?<=\\w)\\d+(?=[\\s.,;:!?]|$)")]
+    [GeneratedRegex("(?<=[^\\W\\d])\\d+(?=[\\s.,;:!?]|$)")]
     private static partial Regex Footnote();
     [GeneratedRegex(@"\s+")]
     private static partial Regex Spaces();

@@ -71,9 +71,10 @@ public sealed class MotionTemplate
         var result = new List<MotionSlot>();
         for (int i = 0; i < mediaCount; i++)
         {
-            // Repeating mode cycles the whole block, and only the first pass keeps its texts.
+            // Repeating mode cycles the whole block, and only the first pass keeps its texts; the
+            // last slot's text goes to the last clip below.
             var s = Slots[i % Slots.Count];
-            result.Add(i < Slots.Count ? s : s with { Text = "" });
+            result.Add(i < Slots.Count - 1 ? s : s with { Text = "" });
         }
         // Het laatste slot in de template is doorgaans de conclusie met de titel — die hoort bij de
         // laatste clip, ongeacht hoeveel beelden toegevoegd zijn.

@@ -24,7 +24,7 @@ public static class MusicMaker
         Directory.CreateDirectory(Folder);
         var file = Path.Combine(Folder, piece.FileName);
         // An existing file is reused as is; changing a piece's notes or sound has no effect until
-        // its file is removed.
+        // its file is removed. RenderAsync puts only a finished file there.
         if (File.Exists(file)) return file;
         await RenderAsync(Compose(piece), piece.Instrument, file, ct);
         return file;
@@ -445,7 +445,10 @@ public static class MusicMaker
                 ["-y", "-hide_banner", "-nostdin",
                     "-i", wav,
                     "-af", $"{echo},lowpass=f=9000,loudnorm=I=-16:TP=-1.5,alimiter=limit=0.84:level=false,afade=t=out:st={Math.Max(0, total - 3):0}:d=3",
-                    "-c:a", "aac", "-b:a", "192k", file], ct);
+                    "-c:a", "aac", "-b:a", "192k", Path.ChangeExtension(wav, ".m4a")], ct);
+            // Only a finished file is moved to its place, so a cancelled or failed render leaves
+            // nothing there to be reused.
+            File.Move(Path.ChangeExtension(wav, ".m4a"), file, true);
         }
         finally { try { Directory.Delete(Path.GetDirectoryName(wav)!, true); } catch { } }
     }
@@ -841,11 +844,12 @@ public static class MusicMaker
                 // read past the stated length.
                 pos = end;
             }
-            // Ties on the same tick sort by kind descending: tempo (2) first, then note-on (1),
-            // then note-off (0). A tempo change takes effect before notes at its tick, and a note
-            // that ends and restarts at the same pitch on one tick is closed by the on event, so
-            // the later off finds nothing pending and is dropped.
-            events.Sort((x, y) => x.Tick != y.Tick ? x.Tick.CompareTo(y.Tick) : y.What.CompareTo(x.What));
+            // Ties on the same tick sort tempo (2) first, then note-off (0), then note-on (1). A
+            // tempo change takes effect before notes at its tick, and a note that ends and
+            // restarts at the same pitch on one tick is closed by its off before the on starts
+            // the new one.
+            static int Order(int what) => what == 2 ? -1 : what;
+            events.Sort((x, y) => x.Tick != y.Tick ? x.Tick.CompareTo(y.Tick) : Order(x.What).CompareTo(Order(y.What)));
 
             var notes = new List<Note>();
             var pending = new Dictionary<(int, int), (double Start, int Velocity)>();

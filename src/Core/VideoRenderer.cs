@@ -418,10 +418,11 @@ public static class VideoRenderer
             var small = (int)(W * (style.Format == OutputFormat.Liggend ? 0.13 : 0.08)) / 2 * 2;
             // "/ 2 * 2" rounds down to an even width for the scale that follows.
             var large = (int)(Math.Min(W, H) * 0.34) / 2 * 2;
-            f.Append($"[{logo}:v]format=rgba,split=2[logo1][logo2];\n");
+            // The large logo is made only when the end card uses it; ffmpeg refuses an unused output.
+            f.Append($"[{logo}:v]format=rgba" + (style.EndCard ? ",split=2[logo1][logo2];\n" : "[logo1];\n"));
             f.Append($"[logo1]scale={small}:-1,"
                 + $"colorchannelmixer=aa=0.9[logosmall];\n");
-            f.Append($"[logo2]scale={large}:-1[logolarge];\n");
+            if (style.EndCard) f.Append($"[logo2]scale={large}:-1[logolarge];\n");
         }
 
         // Lichtlek: een warm, langzaam bewegend verloop, met screen over het

@@ -19,6 +19,8 @@ public class BibleTests
         // Verse 17 is not in the module and is skipped.
         Assert.Equal("Want zo lief heeft God de wereld gehad, Wie in Hem gelooft, wordt niet veroordeeld.",
             BibleText.Text("HSV", 43, 3, 16, 18));
+        // A number of its own keeps its digits; only a footnote mark glued to a word goes.
+        Assert.Equal("Zij vulden 12 korven.", BibleText.Text("HSV", 43, 6, 13, 13));
         Assert.Null(BibleText.Text("HSV", 1, 1, 1, 1));
         Assert.Null(BibleText.Text("NBV21", 43, 3, 16, 16));
     }

@@ -30,6 +30,16 @@ public class FoundationTests
     public async Task A_built_in_piece_lasts_its_bars()
     {
         var piece = MusicMaker.Pieces[0];
+        // A render cancelled while ffmpeg writes leaves nothing half-made to be reused.
+        var path = Path.Combine(MusicMaker.Folder, piece.FileName);
+        if (File.Exists(path)) File.Delete(path);
+        using (var cancel = new CancellationTokenSource())
+        {
+            var cancelled = MusicMaker.FileForAsync(piece, cancel.Token);
+            while (!cancelled.IsCompleted && !File.Exists(path)) await Task.Delay(5);
+            cancel.Cancel();
+            try { await cancelled; } catch (OperationCanceledException) { }
+        }
         var file = await MusicMaker.FileForAsync(piece);
         double bar = 4 * 60.0 / piece.Bpm, bars = piece.Progression.Length * bar;
                 // The last chord rings on for half a bar, then the tail of 2.5 s and the echo.
@@ -54,19 +64,20 @@ public class FoundationTests
     public async Task A_midi_file_is_played_for_its_length()
     {
         // Two quarter notes at 120 beats a minute: one second, the piano's tail of 2.5 s and the echo.
+        // The key is released and struck again on the same tick.
         var midi = Path.Combine(TestSupport.NewFolder(), "melodie.mid");
         byte[] track =
         [
             0x00, 0xFF, 0x51, 0x03, 0x07, 0xA1, 0x20,
             0x00, 0x90, 60, 100, 0x83, 0x60, 0x80, 60, 0,
-            0x00, 0x90, 64, 100, 0x83, 0x60, 0x80, 64, 0,
+            0x00, 0x90, 60, 100, 0x83, 0x60, 0x80, 60, 0,
             0x00, 0xFF, 0x2F, 0x00,
         ];
         File.WriteAllBytes(midi, [
             .. "MThd"u8, 0, 0, 0, 6, 0, 0, 0, 1, 0x01, 0xE0,
             .. "MTrk"u8, 0, 0, 0, (byte)track.Length, .. track]);
         var file = await MusicMaker.FromMidiAsync(midi, Instrument.Piano);
-        Assert.InRange(await TestSupport.Seconds(file), 3.4, 4.1);
+        Assert.InRange(await TestSupport.Seconds(file), 3.5, 4.1);
     }
 
     [Fact]

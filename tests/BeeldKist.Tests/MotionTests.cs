@@ -65,6 +65,11 @@ public class MotionTests
     }
 
     [Fact]
+    public void A_repeating_template_shows_its_closing_text_once_on_the_last_image()
+        => Assert.Equal(["Ja!", "", "", "", "", "Wat God verbonden heeft"],
+            MotionTemplates.Find("Bruiloft").SlotsFor(6).Select(s => s.Text));
+
+    [Fact]
     public async Task A_preview_is_made_once_and_reused()
     {
         var template = MotionTemplates.Find("Rustige diashow");

@@ -16,6 +16,7 @@ static class TestModule
         (19, 23, 1, "## *een psalm *van *david ## *de HEERE is mijn Herder ^ of Hoeder ^ , mij zal niets ontbreken ."),
         (43, 3, 16, "*want zo lief heeft God de wereld gehad ,"),
         (43, 3, 18, "*wie in *hem gelooft , wordt niet veroordeeld ."),
+        (43, 6, 13, "*zij vulden 12 korven ."),
         (66, 22, 21, "*de genade van onze Heere Jezus Christus zij met u allen . *amen ."),
     ];
 

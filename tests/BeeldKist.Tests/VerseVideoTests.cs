@@ -55,6 +55,8 @@ public class VerseVideoTests
         var style = new VideoStyle { EndCard = false, Format = OutputFormat.Vierkant };
         var project = Verse("Openbaring 22:21", VoiceMode.Geen, style);
         project.Verse!.Background = await TestSupport.Ffmpeg("lucht.jpg", "-f", "lavfi", "-i", "color=c=0x2060C0:s=640x480:d=1", "-frames:v", "1");
+        // A logo without an end card stands only in the corner.
+        project.Style.LogoFile = project.Verse.Background;
         await Pipeline.RenderVerseAsync(project);
 
         // The blue of the picture, darkened by the panel, is seen in the corner (the gradient is brown).
