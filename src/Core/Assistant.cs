@@ -169,7 +169,7 @@ public static partial class Assistant
                 // can fit.
                 if (at > ideal + tolerance) break;
 
-                var gap = (sentences[i].Start - sentences[i - 1].End).TotalSeconds;
+                var gap = (at - plan.ToOutputClamped(sentences[i - 1].End)).TotalSeconds;
                 if (gap > bestGap) { bestGap = gap; best = i; }
             }
             // A mark with no sentence inside its window is skipped, so fewer chapters than wanted

@@ -117,8 +117,8 @@ public static partial class CutPlanner
             // speech that is not there.
             bool leading = Start <= TimeSpan.FromSeconds(FrameSeconds);
             bool trailing = End >= duration - TimeSpan.FromSeconds(0.04);
-            var from = leading ? TimeSpan.Zero : Start + o.KeepAfter;
-            var to = trailing ? duration : End - o.KeepBefore;
+            var from = leading ? TimeSpan.Zero : Start + o.KeepBefore;
+            var to = trailing ? duration : End - o.KeepAfter;
             // KeepAfter and KeepBefore together eat 0.28 s, so a 0.45 s pause leaves a 0.17 s cut;
             // under 0.15 s it is not worth one.
             if (to - from < TimeSpan.FromSeconds(0.15)) continue;
@@ -179,7 +179,7 @@ public static partial class CutPlanner
     public static bool IsFiller(string text) =>
         Filler().IsMatch(text.Trim().TrimEnd('.', ',', '!', '?', '…').ToLowerInvariant());
 
-    [GeneratedRegex(@"^(e+h+m*|e+m+|u+h+m*|u+m+|h+m+|a+h+)$")]
+    [GeneratedRegex(@"^(e+u*h+m*|e+m+|u+h+m*|u+m+|h+m+|m+|a+h+)$")]
     private static partial Regex Filler();
 
     /// <summary>

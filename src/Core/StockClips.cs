@@ -12,7 +12,7 @@ public static class StockClips
     /// Part of every cache key written by FileForAsync: changing this value makes every stored
     /// piece fail its key check, so all pieces are rendered again on next use.
     /// </summary>
-    private const string Version = "2";
+    private const string Version = "3";
 
     /// <summary>
     /// Every generated sound ends in this format so all audio sources share one sample format, rate
@@ -35,12 +35,12 @@ public static class StockClips
 
     /// <summary>
     /// A vertical gradient from the top centre to the bottom centre; with a fourth colour nb_colors
-    /// becomes 4. Speeds must stay at two decimals or fewer after F, so 0.0005 is written as "0".
+    /// becomes 4. Speeds are written in full: at two decimals 0.004 would become "0", a still picture.
     /// </summary>
     private static string Grad(int W, int H, double d, string c0, string c1, string c2, double speed,
         string type = "linear", string? c3 = null) =>
         $"gradients=s={W}x{H}:r=30:d={F(d)}:c0=0x{c0}:c1=0x{c1}:c2=0x{c2}" +
-        (c3 is null ? "" : $":c3=0x{c3}") + $":nb_colors={(c3 is null ? 3 : 4)}:speed={F(speed)}:type={type}" +
+        (c3 is null ? "" : $":c3=0x{c3}") + $":nb_colors={(c3 is null ? 3 : 4)}:speed={speed.ToString(CultureInfo.InvariantCulture)}:type={type}" +
         $":x0={W / 2}:y0=0:x1={W / 2}:y1={H}";
 
     /// <summary>

@@ -1342,9 +1342,10 @@ public static class Templates
         string naam = basis;
         // Numbering starts at 2, because the unnumbered name counts as the first.
         int teller = 2;
-        // Example: if "Gebed" and "Gebed (2)" exist, the import becomes "Gebed (3)". The loop
-        // always ends, because the set of taken names is finite.
-        while (bezet.Contains(naam))
+        // Example: if "Gebed" and "Gebed (2)" exist, the import becomes "Gebed (3)". A name whose
+        // file Save would overwrite counts as taken. The loop always ends, because the set of
+        // taken names is finite.
+        while (bezet.Contains(naam) || File.Exists(Path.Combine(Folder, SafeFileName(naam) + ".json")))
         {
             naam = $"{basis} ({teller})";
             teller++;
