@@ -114,7 +114,7 @@ public partial class MainWindow : Window
         if (string.IsNullOrWhiteSpace(name)) return;
         // Built-in names are compared without regard to case, so "zomer" and "Zomer" count as the
         // same name.
-        if (Templates.BuiltIn.Any(t => t.Name.Equals(name, StringComparison.OrdinalIgnoreCase)))
+        if (Templates.BuiltIn.Any(t => t.Name.Equals(name.Trim(), StringComparison.OrdinalIgnoreCase)))
         {
             MessageBox.Show(this, "Die naam hoort bij een ingebouwd sjabloon. Kies een andere naam.",
                             "BeeldKist");
@@ -126,7 +126,9 @@ public partial class MainWindow : Window
         saved.Name = name.Trim();
         Templates.Save(saved);
         project.Style.Name = saved.Name;
-        App.Settings.Template = saved.Name;
+        if (project.Kind == ProjectKind.LangeVideo) App.Settings.LongTemplate = saved.Name;
+        else if (project.Kind == ProjectKind.Audiogram) App.Settings.AudiogramTemplate = saved.Name;
+        else App.Settings.Template = saved.Name;
         App.Settings.Save();
         StyleChanged(true);
     }
@@ -339,9 +341,9 @@ public partial class MainWindow : Window
 
         var s = project.Style;
         var templates = Templates.All();
-        // The chosen template is found by comparing looks, not by name, so a template applied
-        // under another name is still marked.
-        var current = templates.FirstOrDefault(t => t.SameLook(s));
+        // The chosen template is found by comparing looks first, so a template applied under
+        // another name is still marked; a look changed for this video finds it by name.
+        var current = templates.FirstOrDefault(t => t.SameLook(s)) ?? templates.FirstOrDefault(t => t.Name == s.Name);
 
         Section("GEKOZEN", "Een sjabloon onthoudt de hele stijl: letters, kleuren, beeld, titel, eindkaart en muziek. " +
             "Daarna kun je alles nog aanpassen onder Stijl en Muziek.", first: true);

@@ -75,15 +75,15 @@ public partial class MainWindow : Window
     private void IdentityRow(string label, string value, Action<string> set)
     {
         var box = new TextBox { Text = value, Width = 300 };
-        // Saves only on leaving the box, not per keystroke. Text that trims to the original value
-        // is not a change, so padding with spaces alone writes nothing.
+        // Saves only on leaving the box, not per keystroke. Text that trims to the saved value is
+        // not a change, so padding with spaces alone writes nothing.
         box.LostFocus += (_, _) =>
         {
             if (box.Text.Trim() == value)
             {
                 return;
             }
-            set(box.Text.Trim());
+            set(value = box.Text.Trim());
             // Settings are saved before StockClips.Identity is rebuilt from them, so the identity
             // always reads the values that were just stored.
             App.Settings.Save();

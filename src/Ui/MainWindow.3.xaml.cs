@@ -230,6 +230,8 @@ public partial class MainWindow
                     // collide.
                     if (File.Exists(target)) target = Path.Combine(doneFolder, $"{Path.GetFileNameWithoutExtension(file)} {DateTime.Now:yyyyMMdd-HHmmss}{Path.GetExtension(file)}");
                     File.Move(file, target);
+                    // A new recording under the same name is queued again.
+                    inboxSeen.Remove(file);
                     // The project points at the moved file, because the original inbox path no
                     // longer exists after the move.
                     project.Input = target;
@@ -253,7 +255,7 @@ public partial class MainWindow
             ShowStart();
             // Assumes the dialog returns the series in date order, with the first item holding the
             // earliest planned date.
-            ShowStartMessage($"{projects.Count} versvideo's staan in de wachtrij en zijn ingepland vanaf {projects[0].PlannedFor:dddd d MMMM}. Je kunt gewoon doorwerken.", true);
+            ShowStartMessage($"{projects.Count} versvideo's staan in de wachtrij en zijn ingepland vanaf {projects[0].PlannedFor?.ToString("dddd d MMMM", Dutch)}. Je kunt gewoon doorwerken.", true);
         }
     }
 

@@ -266,9 +266,9 @@ public partial class MainWindow : Window
   {
     if (project is null) return;
     if (File.Exists(project.OutputVideo))
-      System.Diagnostics.Process.Start("explorer.exe", $"/select,\"{project.OutputVideo}\"");
+      System.Diagnostics.Process.Start("explorer.exe", $"/select,\"{project.OutputVideo}\"")?.Dispose();
     else
-      System.Diagnostics.Process.Start("explorer.exe", Paths.OutputFolder);
+      System.Diagnostics.Process.Start("explorer.exe", Paths.OutputFolder)?.Dispose();
   }
 
   // ------------------------------------------------------------ player

@@ -238,9 +238,9 @@ public partial class MainWindow : Window
                 own.Children.Clear();
                 var needle = search.Text.Trim();
                 // At most MaxTracks cards are shown; the note below tells how many were left out.
-                var shown = tracks.Where(t => needle.Length == 0
-                        || Path.GetFileNameWithoutExtension(t.File).Contains(needle, StringComparison.OrdinalIgnoreCase))
-                    .Take(MaxTracks).ToList();
+                var matching = tracks.Where(t => needle.Length == 0
+                        || Path.GetFileNameWithoutExtension(t.File).Contains(needle, StringComparison.OrdinalIgnoreCase)).ToList();
+                var shown = matching.Take(MaxTracks).ToList();
                 foreach (var track in shown)
                 {
                     var trackFile = track.File;
@@ -250,11 +250,11 @@ public partial class MainWindow : Window
                         previewing == trackFile,
                         () =>
                         {
-                            // Clicking play on a card that is already previewing chooses the track
-                            // instead of stopping it.
+                            // Clicking stop on a card that is already previewing stops it through
+                            // PreviewFile's toggle, as on the built-in cards.
                             if (previewing == trackFile)
                             {
-                                ChooseMusicTrack(trackFile);
+                                PreviewTrack(trackFile);
                                 return;
                             }
                             PreviewTrack(trackFile);
@@ -267,8 +267,8 @@ public partial class MainWindow : Window
                 }
                 // Example: with 300 matching tracks and MaxTracks at 100, the note reads "… en nog
                 // 200".
-                more.Text = tracks.Count > shown.Count
-                    ? $"… en nog {tracks.Count - shown.Count}. Kies eerst een mapje boven ({(string.IsNullOrEmpty(musicTag) ? "Alles" : musicTag)})."
+                more.Text = matching.Count > shown.Count
+                    ? $"… en nog {matching.Count - shown.Count}. Kies eerst een mapje boven ({(string.IsNullOrEmpty(musicTag) ? "Alles" : musicTag)})."
                     : "";
             }
             Refresh();
