@@ -194,7 +194,8 @@ public partial class MainWindow : Window
         bool template = project.Kind == ProjectKind.Sjabloonvideo;
 
         Section("SJABLOON", "Kies een sjabloon onder Sjablonen; hier pas je de stijl verder aan.", true);
-        var matched = Templates.All().FirstOrDefault(t => t.SameLook(s)) ?? Templates.All().FirstOrDefault(t => t.Name == s.Name);
+        var templates = Templates.All();
+        var matched = templates.FirstOrDefault(t => t.SameLook(s)) ?? templates.FirstOrDefault(t => t.Name == s.Name);
         Row(new UIElement[]
         {
             new TextBlock { Text = s.Name, FontWeight = System.Windows.FontWeights.SemiBold,
