@@ -1,348 +1,290 @@
-using System.Diagnostics;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
-using System.Windows.Media.Imaging;
+using System.Windows.Threading;
 using BeeldKist.Core;
+using Microsoft.Win32;
+using ZenreTec;
 
 namespace BeeldKist.Ui;
 
+/// <summary>The window itself and its start side: the home screen, the busy view, opening and dropping files, saving.</summary>
 public partial class MainWindow
 {
-    private BeeldKist.Core.StockKind clipKind = BeeldKist.Core.StockKind.Intro;
-    private string? clipBusy;
-    private string? clipSelected;
-    private bool clipsRunning;
-    private readonly HashSet<BeeldKist.Core.OutputFormat> clipsTried = new();
-    private readonly Dictionary<string, Border> clipThumbs = new();
+    /// <summary>The tabs of the result view, in the order of the tab bar.</summary>
+    public enum Tab { Tekst, Vers, Vakjes, Sjablonen, Stijl, Muziek, Effecten, Clips, Plaatsen }
 
-    private void BuildEffectsPanel()
+    private const string MyTemplates = "Mijn sjablonen";
+    private const string VideoFilter = "Video|*.mp4;*.mov;*.m4v;*.mkv;*.avi;*.wmv;*.webm;*.3gp|Alle bestanden|*.*";
+    private const string MediaFilter = "Foto's en filmpjes|*.jpg;*.jpeg;*.png;*.webp;*.bmp;*.mp4;*.mov;*.m4v;*.webm|Alle bestanden|*.*";
+    /// <summary>At most this many cards of the music folder are shown at once.</summary>
+    private const int MaxTracks = 100;
+
+    private VideoProject? project;
+    private Tab currentTab = Tab.Tekst;
+    private CancellationTokenSource? cts;
+    private readonly CancellationTokenSource appClosing = new();
+    private readonly DispatcherTimer playerTimer = new() { Interval = TimeSpan.FromMilliseconds(100) };
+    private readonly DispatcherTimer saveTimer = new() { Interval = TimeSpan.FromSeconds(2) };
+
+    // The start screen.
+    private readonly TextBlock StartMessage = new() { TextWrapping = TextWrapping.Wrap, Margin = new Thickness(0, 12, 0, 0), Visibility = Visibility.Collapsed };
+    private List<VideoProject> projects = [];
+    private StackPanel list = new();
+    private string homeSearch = "";
+    private ProjectKind? homeKind;
+    private readonly List<Job> jobs = [];
+    private bool pumping;
+    private ToggleButton toggle = new();
+    private readonly Dictionary<string, double> downloads = [];
+    private string? downloadError;
+    private FileSystemWatcher? inboxWatcher;
+    private readonly HashSet<string> inboxSeen = new(StringComparer.OrdinalIgnoreCase);
+
+    // The panels.
+    private bool buildingStyle;
+    private readonly Dictionary<string, TimeSpan> clipLengths = [];
+    private string templateSearch = "";
+    private string? templateCategory;
+    private string? motionSelected;
+    private TextBlock previewStatus = new();
+    private string motionSearch = "";
+    private string? motionCategory;
+    private bool previewsRunning;
+    private readonly HashSet<OutputFormat> previewsTried = [];
+    private string? motionState;
+    private DateTime motionLastPush;
+    private readonly List<string> motionUndo = [];
+    private string? assistantBusy;
+    private string? assistantError;
+    private string? coverTitle;
+    private string? musicBusy;
+    private string? previewing;
+    private string musicSearch = "";
+    private string? musicTag;
+    private Instrument midiInstrument = Instrument.Piano;
+    private readonly MediaPlayer musicPreview = new();
+
+    // The transcript and the player.
+    private bool rendering;
+    private readonly Stack<(bool[] Words, bool[] Silences)> undo = new();
+    private readonly List<Piece> pieces = [];
+    private readonly Dictionary<Run, Piece> pieceOf = [];
+    private List<(TimeSpan At, Piece Piece)> playback = [];
+    private bool playing;
+    private Run? playingRun;
+
+    public MainWindow()
     {
-        Panel.Children.Clear();
-        if (project is null)
-        {
-            return;
-        }
-
-        // buildingStyle stays true while controls are created with their current values, and is
-        // reset only at the end of the method; an exception in between would leave it set.
-        buildingStyle = true;
-        var s = project.Style;
-        // Template videos get only the overall look, overlays and the clip gallery; short videos
-        // additionally lose caption motion and effects but keep transitions and opening/closing
-        // clips.
-        var template = project.Kind == ProjectKind.Sjabloonvideo;
-        var fast = project.Kind == ProjectKind.Versvideo;
-        Section("SFEER", "Over het hele beeld: een warme lichtvlek die beweegt, filmkorrel, en zwevende stofjes in het licht.", true);
-        Row(
-            Chip("Lichtlek", s.LightLeak, v => { s.LightLeak = v; }),
-            Chip("Korrel", s.Grain, v => { s.Grain = v; }),
-            Chip("Stofjes", s.Dust, v => { s.Dust = v; })
-        );
-        if (!template && !fast)
-        {
-            Section("BEWEGENDE ONDERTITELS", "Hoe de ondertitels in beeld komen. Per woord: elk woord verschijnt pas als je het zegt, en springt even op.", false);
-            var motion = Row();
-            foreach (var (value, label) in new[]
-            {
-                (CaptionAnimation.Geen, "Gewoon"),
-                (CaptionAnimation.PerWoord, "Per woord"),
-                (CaptionAnimation.Opkomen, "Opkomen"),
-                (CaptionAnimation.Stuiteren, "Stuiteren"),
-                (CaptionAnimation.Typen, "Typen"),
-            })
-            {
-                motion.Children.Add(Choice(label, s.CaptionMotion == value, () => { s.CaptionMotion = value; }));
-            }
-
-            Section("EFFECTEN", "Schudden gebeurt bij woorden met nadruk (selecteer een woord in de tekst en kies Nadruk, of druk op N).", false);
-            Row(
-                Chip("Schudden bij nadruk", s.ShakeOnEmphasis, v => { s.ShakeOnEmphasis = v; }),
-                Chip("Flits bij elke knip", s.FlashOnCuts, v => { s.FlashOnCuts = v; }),
-                Chip("Glitch aan het begin", s.GlitchStart, v => { s.GlitchStart = v; })
-            );
-        }
-
-        if (!template)
-        {
-            Section("OVERGANGEN", "Tussen het begin-filmpje, je video, de eindkaart en het einde-filmpje.", false);
-            var transitions = Row();
-            foreach (var t in new[]
-            {
-                BeeldKist.Core.Transition.Knip, BeeldKist.Core.Transition.Vervagen, BeeldKist.Core.Transition.Wit,
-                BeeldKist.Core.Transition.Zwart, BeeldKist.Core.Transition.Schuiven, BeeldKist.Core.Transition.Cirkel,
-                BeeldKist.Core.Transition.Inzoomen, BeeldKist.Core.Transition.Draaien,
-            })
-            {
-                transitions.Children.Add(Choice(t == BeeldKist.Core.Transition.Knip ? "Gewoon" : TransitionName(t),
-                    s.PartTransition == t, () => { s.PartTransition = t; }));
-            }
-
-            Section("BEGIN EN EINDE", "Een kant-en-klaar filmpje met je naam ervoor of erachter. Een eigen filmpje kies je onder Stijl.", false);
-            StockRow("Begin", BeeldKist.Core.StockKind.Intro, s.IntroFile, v => { s.IntroFile = v; });
-            StockRow("Einde", BeeldKist.Core.StockKind.Afsluiter, s.OutroFile, v => { s.OutroFile = v; });
-            // clipBusy names a clip that is being created; the hint shows only in this section, so
-            // it is hidden for template videos.
-            if (clipBusy is not null)
-            {
-                Hint($"\"{clipBusy}\" wordt gemaakt…");
-            }
-        }
-
-        Section("JOUW NAAM IN DE FILMPJES", "Voor de intro's en afsluiters. Na een wijziging worden de filmpjes opnieuw gemaakt.", false);
-        IdentityRow("Naam", App.Settings.ChannelName, v => App.Settings.ChannelName = v);
-        IdentityRow("Account", App.Settings.Handle, v => App.Settings.Handle = v);
-        IdentityRow("Website", App.Settings.Website, v => App.Settings.Website = v);
-
-        Section("KANT-EN-KLARE FILMPJES",
-            "Klik op een filmpje om het te bekijken. Ze staan in Video's\\BeeldKist\\Filmpjes: "
-            + "plak ze tussen je video met Beeld erbij (selecteer tekst in het tabblad Tekst), "
-            + "zet ze in een vakje van een sjabloonvideo, of gebruik ze in een ander programma.", false);
-        BuildClipGallery(s.Format);
-        buildingStyle = false;
+        InitializeComponent();
+        playerTimer.Tick += OnPlayerTick;
+        saveTimer.Tick += OnSaveTick;
+        PreviewKeyDown += OnPreviewKeyDown;
+        // The title bar follows the theme, from the moment the window has a handle.
+        SourceInitialized += OnThemeChanged;
+        ZenreTecTheme.ThemeChanged += OnThemeChanged;
+        Closed += (_, _) => ZenreTecTheme.ThemeChanged -= OnThemeChanged;
+        // The inbox starts once the window is there, so its first files find a queue to show.
+        Loaded += OnInboxClick;
+        ShowStart();
     }
 
-    private void BuildClipGallery(OutputFormat format)
+    /// <summary>The start screen, with the list of projects rebuilt.</summary>
+    private void ShowStart()
     {
-        StartClips(format);
-
-        var kinds = Row();
-        foreach (var kind in Enum.GetValues<BeeldKist.Core.StockKind>())
-        {
-            var chip = new ToggleButton { Content = KindName(kind), IsChecked = clipKind == kind, Style = (Style)FindResource("Chip"), Margin = new Thickness(3) };
-            // Switching kind clears the selection, because the detail view is only shown for a
-            // selected clip of the current kind.
-            chip.Click += (_, _) => { clipKind = kind; clipSelected = null; BuildPanel(); };
-            kinds.Children.Add(chip);
-        }
-
-        // Het gekozen filmpje groot, met wat je ermee kunt doen.
-        var selected = BeeldKist.Core.StockClips.Find(clipSelected);
-        // A selection from another kind is ignored rather than cleared, so it returns if the user
-        // switches back.
-        if (selected is not null && selected.Kind == clipKind)
-        {
-            var file = Path.Combine(BeeldKist.Core.StockClips.FolderFor(format), BeeldKist.Core.StockClips.FileName(selected));
-            var detail = new Grid { Margin = new Thickness(0, 8, 0, 8) };
-            detail.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-            detail.ColumnDefinitions.Add(new ColumnDefinition());
-
-            var preview = new Border
-            {
-                Width = format == OutputFormat.Liggend ? 240 : 150,
-                Height = format == OutputFormat.Staand ? 266 : format == OutputFormat.Liggend ? 135 : 150,
-                CornerRadius = new CornerRadius(8),
-                ClipToBounds = true,
-                Background = Brushes.Black,
-            };
-            if (File.Exists(file))
-            {
-                var video = new MediaElement
-                {
-                    Source = new Uri(file),
-                    LoadedBehavior = MediaState.Manual,
-                    UnloadedBehavior = MediaState.Stop,
-                    Stretch = Stretch.UniformToFill,
-                    Volume = 0.6,
-                };
-                // Manual loaded behaviour means nothing plays by itself; playback starts on Loaded
-                // and loops by rewinding at the end.
-                video.MediaEnded += (_, _) => { video.Position = TimeSpan.Zero; video.Play(); };
-                video.Loaded += (_, _) => video.Play();
-                preview.Child = video;
-            }
-            else
-            {
-                preview.Child = new TextBlock { Text = "Wordt gemaakt…", Foreground = Brushes.White, Margin = new Thickness(10), VerticalAlignment = VerticalAlignment.Center, TextAlignment = TextAlignment.Center };
-            }
-
-            detail.Children.Add(preview);
-
-            var info = new StackPanel { Margin = new Thickness(16, 0, 0, 0), VerticalAlignment = VerticalAlignment.Center };
-            Grid.SetColumn(info, 1);
-            info.Children.Add(new TextBlock { Text = selected.Name, FontSize = 18, FontWeight = FontWeights.SemiBold });
-            info.Children.Add(new TextBlock { Text = selected.Description, Style = (Style)FindResource("Muted"), TextWrapping = TextWrapping.Wrap, Margin = new Thickness(0, 4, 0, 10) });
-            var actions = new WrapPanel { Margin = new Thickness(-3, 0, 0, 0) };
-            if (selected.Kind is BeeldKist.Core.StockKind.Intro or BeeldKist.Core.StockKind.Afsluiter)
-            {
-                var intro = selected.Kind == BeeldKist.Core.StockKind.Intro;
-                actions.Children.Add(Button(intro ? "Gebruik als begin" : "Gebruik als einde",
-                    "Voor of achter deze video zetten", () =>
-                {
-                    // A project with Motion stores the clip by name and rebuilds through
-                    // StyleChanged; otherwise the clip file is set on the style through UseClip.
-                    var motion = project?.Motion;
-                    if (motion is not null)
-                    {
-                        if (intro) motion.Intro = selected.Name; else motion.Outro = selected.Name;
-                        StyleChanged(true);
-                    }
-                    else if (project is not null)
-                    {
-                        UseClip(selected, v => { if (intro) project.Style.IntroFile = v; else project.Style.OutroFile = v; });
-                    }
-                }));
-            }
-            // The "show in folder" action is offered only once the file exists, since explorer's
-            // /select needs a real path.
-            if (File.Exists(file))
-            {
-                actions.Children.Add(Button("In map tonen", "Het bestand laten zien in Verkenner", () => Process.Start("explorer.exe", $"/select,\"{file}\"")));
-            }
-
-            info.Children.Add(actions);
-            detail.Children.Add(info);
-            Panel.Children.Add(detail);
-        }
-
-        var gallery = new WrapPanel { Margin = new Thickness(-4, 4, 0, 0) };
-        clipThumbs.Clear();
-        foreach (var clip in BeeldKist.Core.StockClips.All.Where(c => c.Kind == clipKind))
-        {
-            double width = format == OutputFormat.Liggend ? 160 : 90;
-            // Square and landscape thumbnails share a height of 90; only portrait is taller.
-            double height = format == OutputFormat.Staand ? 160 : format == OutputFormat.Liggend ? 90 : 90;
-            var canvas = new Border { Width = width, Height = height, CornerRadius = new CornerRadius(6), ClipToBounds = true };
-            canvas.SetResourceReference(Border.BackgroundProperty, "SurfaceBrush");
-            var thumbnail = ClipThumb(clip, format);
-            // A missing still shows "…" until StartClips swaps in the image through clipThumbs.
-            canvas.Child = thumbnail is null
-                ? new TextBlock { Text = "…", Style = (Style)FindResource("Muted"), HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center }
-                : new Image { Source = thumbnail, Stretch = Stretch.UniformToFill };
-            clipThumbs[clip.Name] = canvas;
-            var label = new StackPanel();
-            label.Children.Add(canvas);
-            label.Children.Add(new TextBlock { Text = clip.Name, FontSize = 12, FontWeight = FontWeights.SemiBold, Margin = new Thickness(1, 5, 1, 0), TextTrimming = TextTrimming.CharacterEllipsis, MaxWidth = width });
-            var active = clip.Name == clipSelected;
-            var card = new Border { Padding = new Thickness(7), Margin = new Thickness(4), CornerRadius = new CornerRadius(10), BorderThickness = new Thickness(active ? 2 : 1), Child = label, Cursor = Cursors.Hand, ToolTip = clip.Description };
-            card.SetResourceReference(Border.BackgroundProperty, active ? "AccentSoftBrush" : "PanelBrush");
-            card.SetResourceReference(Border.BorderBrushProperty, active ? "AccentBrush" : "PanelBrush");
-            card.MouseLeftButtonUp += (_, _) => { clipSelected = clip.Name; BuildPanel(); };
-            gallery.Children.Add(card);
-        }
-
-        Panel.Children.Add(gallery);
-        if (clipsRunning)
-        {
-            Hint("De filmpjes worden gemaakt (eenmalig, ongeveer een minuut)…");
-        }
-
-        Row(Button("Map openen", "De map met filmpjes openen", () => OpenClipFolder(format)));
+        if (project != null) StopPlayer();
+        project = null;
+        StartView.Visibility = Visibility.Visible;
+        BusyView.Visibility = ResultView.Visibility = Visibility.Collapsed;
+        FileLabel.Text = "Eén opname erin en het filmpje maakt zich vanzelf.";
+        BuildHome();
     }
 
-    /// <summary>Het voorbeeldplaatje van een filmpje, per notatie (staand, liggend, vierkant), want elk formaat staat los.</summary>
-    private static string ClipThumbFile(BeeldKist.Core.StockClip clip, OutputFormat format) =>
-        Path.Combine(Paths.DataFolder, "Plaatjes", $"Filmpje {VideoStyle.Suffix(format)} {BeeldKist.Core.StockClips.FileName(clip)}.png");
-
-    private static BitmapImage? ClipThumb(BeeldKist.Core.StockClip clip, OutputFormat format) =>
-        LoadThumb(ClipThumbFile(clip, format), 180);
-
-    /// <summary>De preview van elk filmpje in het gekozen formaat.</summary>
-    private async void StartClips(OutputFormat format)
+    /// <summary>A message on the start screen, in the accent colour or, when something failed, the error colour.</summary>
+    private void ShowStartMessage(string text, bool ok)
     {
-        // Each format is tried at most once per session: HashSet.Add returns false for a format
-        // already tried, so a failed render is not retried on every panel rebuild. The check runs
-        // before the all-thumbnails-exist test, so a format counts as tried even when nothing
-        // needed rendering.
-        if (clipsRunning || !clipsTried.Add(format) || BeeldKist.Core.StockClips.All.All(c => File.Exists(ClipThumbFile(c, format))))
-        {
-            return;
-        }
+        StartMessage.Text = text;
+        StartMessage.SetResourceReference(TextBlock.ForegroundProperty, ok ? "AccentBrush" : "ErrorBrush");
+        StartMessage.Visibility = Visibility.Visible;
+    }
 
-        clipsRunning = true;
-        var cancelled = false;
+    /// <summary>The projects that match the search box and the kind chip.</summary>
+    private void RefreshList()
+    {
+        list.Children.Clear();
+        var needle = homeSearch.Trim();
+        foreach (var p in projects.Where(p => (homeKind is null || p.Kind == homeKind)
+                     && (needle.Length == 0 || p.Name.Contains(needle, StringComparison.CurrentCultureIgnoreCase))))
+            list.Children.Add(ProjectRow(p));
+    }
+
+    private void OnToggle(object sender, RoutedEventArgs e)
+    {
+        App.Settings.InboxEnabled = toggle.IsChecked == true;
+        App.Settings.Save();
+        StartInbox();
+    }
+
+    private void OpenPath(bool longVideo)
+    {
+        var dialog = new OpenFileDialog { Title = "Opname kiezen", Filter = VideoFilter };
+        if (dialog.ShowDialog(this) == true) Start(dialog.FileName, longVideo ? ProjectKind.LangeVideo : ProjectKind.Praatvideo);
+    }
+
+    private void OpenAudioPath(bool longVideo)
+    {
+        var dialog = new OpenFileDialog
+        {
+            Title = "Geluid kiezen",
+            Filter = "Geluid|" + string.Join(";", AudioExtensions.Select(e => "*" + e)) + "|Alle bestanden|*.*",
+        };
+        // A recording without picture becomes an audiogram; Start sees to that.
+        if (dialog.ShowDialog(this) == true) Start(dialog.FileName, longVideo ? ProjectKind.LangeVideo : ProjectKind.Audiogram);
+    }
+
+    private void NewVerseVideo()
+    {
+        if (cts is not null) return;
+        var verse = VideoProject.NewVerse(Templates.Find("Vers van de dag"));
+        verse.Verse!.Translation = App.Settings.Translation ?? BibleText.DefaultTranslation ?? "";
+        ShowResult(verse);
+    }
+
+    /// <summary>The template a new recording of this kind starts from: the one chosen last for that kind.</summary>
+    private static VideoStyle TemplateFor(ProjectKind kind) => kind switch
+    {
+        ProjectKind.LangeVideo => Templates.Find(App.Settings.LongTemplate ?? "YouTube · Liggend"),
+        ProjectKind.Audiogram => Templates.Find(App.Settings.AudiogramTemplate ?? "Audiogram · Preek"),
+        _ => Templates.Find(App.Settings.Template ?? ""),
+    };
+
+    private static bool IsAudio(string file) => AudioExtensions.Contains(Path.GetExtension(file).ToLowerInvariant());
+
+    /// <summary>
+    /// A recording made into a video while the busy view shows the steps; the result opens when it
+    /// is done. Terug cancels it.
+    /// </summary>
+    internal async void Start(string file, ProjectKind kind)
+    {
+        if (cts is not null) return;
+        if (IsAudio(file)) kind = ProjectKind.Audiogram;
+        cts = new CancellationTokenSource();
+        ShowBusy(Path.GetFileName(file));
+        var progress = new Progress<StageProgress>(s => SetStep(s.Stage, s.Fraction));
+        var taken = false;
         try
         {
-            foreach (var clip in BeeldKist.Core.StockClips.All)
-            {
-                var png = ClipThumbFile(clip, format);
-                if (!File.Exists(png))
-                {
-                    // Heavy is taken per clip and released in finally, so other heavy work can
-                    // interleave between stills instead of waiting for the whole gallery. If the
-                    // wait itself is cancelled, the finally below is never entered, so no release
-                    // happens for a slot that was never taken.
-                    await Heavy.WaitAsync(appClosing.Token);
-                    try
-                    {
-                        var file = await BeeldKist.Core.StockClips.FileForAsync(clip, format, BeeldKist.Core.StockClips.Identity, appClosing.Token);
-                        System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(png)!);
-                        // The still is taken at 72% of the clip length, e.g. 3.6 s into a 5 s
-                        // clip, past the opening animation of most clips.
-                        await BeeldKist.Core.VideoRenderer.FrameAsync(file, clip.Length * 0.72, png, 240, appClosing.Token);
-                    }
-                    catch (Exception e) when (e is not OperationCanceledException)
-                    {
-                    }
-                    finally
-                    {
-                        Heavy.Release();
-                    }
-
-                    // Het vakje is er al, dus het wordt vanzelf het echte beeld zodra het klaar is.
-                    if (clipThumbs.TryGetValue(clip.Name, out var canvas))
-                    {
-                        var thumb = ClipThumb(clip, format);
-                        if (thumb is not null)
-                        {
-                            canvas.Child = new Image { Source = thumb, Stretch = Stretch.UniformToFill };
-                        }
-                    }
-                }
-            }
+            // The queue and the assistant share the heavy slot: this waits its turn.
+            if (Heavy.CurrentCount == 0) BusyHint.Text = "Wacht op de wachtrij…";
+            await Heavy.WaitAsync(cts.Token);
+            taken = true;
+            BusyHint.Text = "Dit duurt ongeveer zo lang als de opname zelf. Terug breekt het af.";
+            var made = await Pipeline.AnalyzeAsync(file, TemplateFor(kind), progress, cts.Token);
+            made.Kind = kind;
+            ProjectStore.Save(made);
+            await Pipeline.RenderAsync(made, progress, cts.Token);
+            ProjectStore.Save(made);
+            cts.Dispose();
+            cts = null;
+            ShowResult(made);
         }
-        catch (OperationCanceledException)
+        catch (OperationCanceledException) { ShowStart(); }
+        catch (Exception ex)
         {
-            // Afsluiten: hier gebeurt niets meer.
-            cancelled = true;
+            ShowStart();
+            ShowStartMessage("Dat lukte niet: " + ex.Message, false);
         }
         finally
         {
-            clipsRunning = false;
-            // The panel is rebuilt once at the end to drop the "being made" hint; skipped on
-            // shutdown and when another tab is showing, since BuildPanel would redraw that tab
-            // instead.
-            if (!cancelled && currentTab == Tab.Effecten)
-            {
-                BuildPanel();
-            }
+            if (taken) Heavy.Release();
+            cts?.Dispose();
+            cts = null;
         }
     }
 
-    private static string KindName(BeeldKist.Core.StockKind kind) => kind switch
-    {
-        BeeldKist.Core.StockKind.Intro => "Intro's",
-        BeeldKist.Core.StockKind.Afsluiter => "Afsluiters",
-        BeeldKist.Core.StockKind.Tussendoor => "Tussenkaarten",
-        _ => "Achtergronden",
-    };
+    private void OnCancel(object sender, RoutedEventArgs e) => cts?.Cancel();
 
-    /// <summary>Een rij om een filmpje voor of achter de video te zetten.</summary>
-    private void StockRow(string label, BeeldKist.Core.StockKind kind, string? current, Action<string?> set)
+    /// <summary>The busy view: the file's name and the steps still to come.</summary>
+    internal void ShowBusy(string name)
     {
-        var row = Row(new TextBlock { Text = label, VerticalAlignment = VerticalAlignment.Center, Width = 60, Margin = new Thickness(3, 0, 0, 0) });
-        var folder = BeeldKist.Core.StockClips.FolderFor(project!.Style.Format);
-        // A file counts as a ready-made clip when it sits under the parent of the format folder,
-        // so a clip chosen under another format is still recognised as ready-made and not shown as
-        // "Eigen".
-        var own = current is not null && current.StartsWith(Path.GetDirectoryName(folder)!, StringComparison.OrdinalIgnoreCase);
-        row.Children.Add(Choice("Geen", string.IsNullOrEmpty(current), () => set(null)));
-        foreach (var clip in BeeldKist.Core.StockClips.All.Where(c => c.Kind == kind))
-        {
-            // Ready-made clips are matched by file name only, because the folder may belong to a
-            // different format than the current one.
-            var chosen = own && Path.GetFileName(current) == BeeldKist.Core.StockClips.FileName(clip);
-            row.Children.Add(Choice(clip.Name, chosen, () => _ = UseClip(clip, set)));
-        }
+        StartView.Visibility = ResultView.Visibility = Visibility.Collapsed;
+        BusyView.Visibility = Visibility.Visible;
+        BusyTitle.Text = name;
+        BusyHint.Text = "Dit duurt ongeveer zo lang als de opname zelf. Terug breekt het af.";
+        BusyProgress.Maximum = 1;
+        SetStep(Stage.Opname, 0);
+    }
 
-        // Any other non-empty path is a file of the user's own and is shown by name next to the
-        // choices.
-        if (!string.IsNullOrEmpty(current) && !own)
+    /// <summary>The steps done, the one at work with how far it is, and the rest; the bar by the steps' weights.</summary>
+    internal void SetStep(Stage stage, double fraction)
+    {
+        StepsPanel.Children.Clear();
+        double done = 0;
+        foreach (var (step, label, weight) in Steps)
         {
-            row.Children.Add(new TextBlock { Text = "Eigen: " + Path.GetFileName(current), Style = (Style)FindResource("Muted"), VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(6, 0, 0, 0) });
+            var line = new TextBlock { FontSize = 14, Margin = new Thickness(0, 3, 0, 3) };
+            if (step < stage) { line.Text = "✓  " + label; done += weight; line.SetResourceReference(TextBlock.ForegroundProperty, "MutedBrush"); }
+            else if (step == stage) { line.Text = $"●  {label} · {fraction:0%}"; done += weight * fraction; line.FontWeight = FontWeights.SemiBold; }
+            else { line.Text = "○  " + label; line.SetResourceReference(TextBlock.ForegroundProperty, "MutedBrush"); }
+            StepsPanel.Children.Add(line);
         }
+        BusyProgress.Value = done;
+    }
+
+    private void OnDragOver(object sender, DragEventArgs e)
+    {
+        e.Effects = e.Data.GetDataPresent(DataFormats.FileDrop) && cts is null ? DragDropEffects.Copy : DragDropEffects.None;
+        e.Handled = true;
+    }
+
+    /// <summary>
+    /// Photos become a template video (or go into the open one); one recording is made at once, more
+    /// recordings go into the queue.
+    /// </summary>
+    private void OnDrop(object sender, DragEventArgs e)
+    {
+        if (cts is not null || e.Data.GetData(DataFormats.FileDrop) is not string[] files || files.Length == 0) return;
+        if (files.Any(IsImageFile))
+        {
+            if (project?.Motion is not null && ResultView.Visibility == Visibility.Visible)
+            {
+                AddMediaFiles(files);
+                return;
+            }
+            var dump = VideoProject.NewMotion(MotionTemplates.Find("Foto-dump"));
+            for (int i = 0; i < files.Length; i++)
+                if (i < dump.Motion!.Media.Count) dump.Motion.Media[i] = files[i];
+                else dump.Motion.Media.Add(files[i]);
+            dump.UseMotionTemplate(MotionTemplates.Find(dump.Motion!.Template));
+            ShowResult(dump);
+            return;
+        }
+        var recordings = files.Where(f => IsAudio(f) || VideoExtensions.Contains(Path.GetExtension(f).ToLowerInvariant())).ToList();
+        if (recordings.Count == 1) Start(recordings[0], ProjectKind.Praatvideo);
+        else
+        {
+            foreach (var file in recordings) EnqueueRecording(file, ProjectKind.Praatvideo);
+            if (recordings.Count > 0 && StartView.Visibility == Visibility.Visible)
+                ShowStartMessage($"{recordings.Count} opnamen staan in de wachtrij. Je kunt gewoon doorwerken.", true);
+        }
+    }
+
+    private void OnOpen(object sender, ExecutedRoutedEventArgs e) => OpenPath(false);
+
+    /// <summary>Saves the open project in a moment, so a burst of typing is one save.</summary>
+    private void SaveSoon()
+    {
+        saveTimer.Stop();
+        saveTimer.Start();
+    }
+
+    private void SaveNow()
+    {
+        saveTimer.Stop();
+        if (project is not null) ProjectStore.Save(project);
     }
 }

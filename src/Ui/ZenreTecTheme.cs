@@ -10,7 +10,7 @@ namespace ZenreTec;
 
 /// <summary>
 /// The house theme: the light or dark palette (walnut, cream and the warm accent of the icon), the
-/// styles and fonts the window looks up, and the attached switches that ui.xaml sets.
+/// styles and fonts the window looks up, and the attached switches that MainWindow.xaml sets.
 /// </summary>
 public static class ZenreTecTheme
 {
@@ -118,7 +118,7 @@ public static class ZenreTecTheme
         try { DwmSetWindowAttribute(handle, 20, ref on, sizeof(int)); } catch { /* an older Windows keeps its own colour */ }
     }
 
-    // ---- The attached switches of ui.xaml -----------------------------------------------
+    // ---- The attached switches of MainWindow.xaml -----------------------------------------------
 
     /// <summary>A card of the studio: a soft shadow under it.</summary>
     public static readonly DependencyProperty StudioCardProperty = Switch("StudioCard", (element, on) =>
