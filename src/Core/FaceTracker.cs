@@ -90,7 +90,7 @@ public static class FaceTracker
         foreach (var face in faces)
         {
             var center = (face.FaceBox.X + face.FaceBox.Width / 2.0) / width;
-            var score = (double)face.FaceBox.Width * (double)face.FaceBox.Height;
+            var score = (double)face.FaceBox.Width * face.FaceBox.Height;
             if (!double.IsNaN(previous))
                 score *= 1.0 - 0.6 * Math.Min(1.0, Math.Abs(center - previous) * 3.0);
             if (score > bestScore)

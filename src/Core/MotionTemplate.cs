@@ -60,12 +60,12 @@ public sealed class MotionTemplate
         {
             // Vaste volgorde: de middelste slots worden afgewisseld herhaald (zonder tekst) tot er genoeg zijn.
             var middle = Slots.Count <= 2 ? [Slots[0]] : Slots.Skip(1).Take(Slots.Count - 2).ToList();
-            List<MotionSlot> out2 = [Slots[0], .. Slots.Skip(1).Take(Slots.Count - 2)];
+            List<MotionSlot> order = [Slots[0], .. Slots.Skip(1).Take(Slots.Count - 2)];
             // Middle slots repeat in turn with their text cleared, so captions are not duplicated.
             // Example: 4 slots and 7 images gives 0,1,2,1,2,1,3.
-            for (int j = 0; out2.Count < mediaCount - 1; j++) out2.Add(middle[j % middle.Count] with { Text = "" });
-            out2.Add(Slots[^1]);
-            return out2;
+            for (int j = 0; order.Count < mediaCount - 1; j++) order.Add(middle[j % middle.Count] with { Text = "" });
+            order.Add(Slots[^1]);
+            return order;
         }
 
         var result = new List<MotionSlot>();

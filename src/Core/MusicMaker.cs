@@ -592,9 +592,9 @@ public static class MusicMaker
             // After the note's length the string is muted with an exponential release: 30 ms for
             // guitar, 0.6 s for harp.
             double dempen = t > note.Length ? Math.Exp(-(t - note.Length) / release) : 1;
-            double sample2 = sample * dempen * note.Velocity * 0.22;
-            left[i0 + n] += (float)(sample2 * (1 - pan));
-            right[i0 + n] += (float)(sample2 * (1 + pan));
+            double output = sample * dempen * note.Velocity * 0.22;
+            left[i0 + n] += (float)(output * (1 - pan));
+            right[i0 + n] += (float)(output * (1 + pan));
         }
     }
 

@@ -132,8 +132,7 @@ public static class VideoRenderer
         var filterFile = Path.Combine(job.WorkDir, "filter.txt");
         await File.WriteAllTextAsync(filterFile, filter, ct);
 
-        var plann = await PickEncoderAsync(ct);
-        var enc = plann;
+        var enc = await PickEncoderAsync(ct);
         try
         {
             await RunAsync(inputs, filterFile, job.Output, enc, total, job.WorkDir, onProgress, ct);
@@ -141,8 +140,7 @@ public static class VideoRenderer
         catch (ToolException) when (enc != "libx264")
         {
             // Build has no hardware encoder: fall back, and remember.
-            enc = plann = "libx264";
-            encoder = plann;
+            enc = encoder = "libx264";
             await RunAsync(inputs, filterFile, job.Output, enc, total, job.WorkDir, onProgress, ct);
         }
 
@@ -467,7 +465,7 @@ public static class VideoRenderer
         {
             // The corner logo's top offset depends on the format: 150 px when Liggend, 40 px
             // otherwise.
-            var ty = (int)(style.Format == OutputFormat.Liggend ? 150 : 40);
+            var ty = style.Format == OutputFormat.Liggend ? 150 : 40;
             f.Append($"[{mainLabel}][logosmall]overlay=x=W-w-48:y={ty}:shortest=1[vlogo];\n");
             mainLabel = "vlogo";
         }
@@ -816,19 +814,17 @@ public static class VideoRenderer
         await File.WriteAllTextAsync(filterFile, filter, ct);
 
         var enc = await PickEncoderAsync(ct);
-        var renc = enc;
         try
         {
-            await RunAsync(inputs, filterFile, job.Output, renc, total, job.WorkDir, onProgress, ct);
+            await RunAsync(inputs, filterFile, job.Output, enc, total, job.WorkDir, onProgress, ct);
         }
-        catch (ToolException) when (renc != "libx264")
+        catch (ToolException) when (enc != "libx264")
         {
-            renc = enc = "libx264";
-            encoder = enc;
-            await RunAsync(inputs, filterFile, job.Output, renc, total, job.WorkDir, onProgress, ct);
+            enc = encoder = "libx264";
+            await RunAsync(inputs, filterFile, job.Output, enc, total, job.WorkDir, onProgress, ct);
         }
 
-        return renc;
+        return enc;
     }
 
     public static async Task RenderCoverAsync(

@@ -37,7 +37,7 @@ public sealed class LinesDialog : Window
         {
             AcceptsReturn = true, TextWrapping = TextWrapping.Wrap,
             VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
-            VerticalContentAlignment = System.Windows.VerticalAlignment.Top,
+            VerticalContentAlignment = VerticalAlignment.Top,
         };
         // Added last so the DockPanel gives it the remaining space.
         panel.Children.Add(box);
@@ -51,7 +51,7 @@ public sealed class LinesDialog : Window
     {
         var buttons = new StackPanel
         {
-            Orientation = Orientation.Horizontal, HorizontalAlignment = System.Windows.HorizontalAlignment.Right,
+            Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right,
             Margin = new Thickness(0, top, 0, 0),
         };
         var save = new Button

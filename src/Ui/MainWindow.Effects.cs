@@ -12,11 +12,11 @@ namespace BeeldKist.Ui;
 
 public partial class MainWindow
 {
-    private BeeldKist.Core.StockKind clipKind = BeeldKist.Core.StockKind.Intro;
+    private StockKind clipKind = StockKind.Intro;
     private string? clipBusy;
     private string? clipSelected;
     private bool clipsRunning;
-    private readonly HashSet<BeeldKist.Core.OutputFormat> clipsTried = new();
+    private readonly HashSet<OutputFormat> clipsTried = new();
     private readonly Dictionary<string, Border> clipThumbs = new();
 
     private void BuildEffectsPanel()
@@ -72,18 +72,18 @@ public partial class MainWindow
             var transitions = Row();
             foreach (var t in new[]
             {
-                BeeldKist.Core.Transition.Knip, BeeldKist.Core.Transition.Vervagen, BeeldKist.Core.Transition.Wit,
-                BeeldKist.Core.Transition.Zwart, BeeldKist.Core.Transition.Schuiven, BeeldKist.Core.Transition.Cirkel,
-                BeeldKist.Core.Transition.Inzoomen, BeeldKist.Core.Transition.Draaien,
+                Transition.Knip, Transition.Vervagen, Transition.Wit,
+                Transition.Zwart, Transition.Schuiven, Transition.Cirkel,
+                Transition.Inzoomen, Transition.Draaien,
             })
             {
-                transitions.Children.Add(Choice(t == BeeldKist.Core.Transition.Knip ? "Gewoon" : TransitionName(t),
+                transitions.Children.Add(Choice(t == Transition.Knip ? "Gewoon" : TransitionName(t),
                     s.PartTransition == t, () => { s.PartTransition = t; }));
             }
 
             Section("BEGIN EN EINDE", "Een kant-en-klaar filmpje met je naam ervoor of erachter. Een eigen filmpje kies je onder Stijl.", false);
-            StockRow("Begin", BeeldKist.Core.StockKind.Intro, s.IntroFile, v => { s.IntroFile = v; });
-            StockRow("Einde", BeeldKist.Core.StockKind.Afsluiter, s.OutroFile, v => { s.OutroFile = v; });
+            StockRow("Begin", StockKind.Intro, s.IntroFile, v => { s.IntroFile = v; });
+            StockRow("Einde", StockKind.Afsluiter, s.OutroFile, v => { s.OutroFile = v; });
             // clipBusy names a clip that is being created; the hint shows only in this section, so
             // it is hidden for template videos.
             if (clipBusy is not null)
@@ -110,7 +110,7 @@ public partial class MainWindow
         StartClips(format);
 
         var kinds = Row();
-        foreach (var kind in Enum.GetValues<BeeldKist.Core.StockKind>())
+        foreach (var kind in Enum.GetValues<StockKind>())
         {
             var chip = new ToggleButton { Content = KindName(kind), IsChecked = clipKind == kind, Style = (Style)FindResource("Chip"), Margin = new Thickness(3) };
             // Switching kind clears the selection, because the detail view is only shown for a
@@ -120,12 +120,12 @@ public partial class MainWindow
         }
 
         // Het gekozen filmpje groot, met wat je ermee kunt doen.
-        var selected = BeeldKist.Core.StockClips.Find(clipSelected);
+        var selected = StockClips.Find(clipSelected);
         // A selection from another kind is ignored rather than cleared, so it returns if the user
         // switches back.
         if (selected is not null && selected.Kind == clipKind)
         {
-            var file = Path.Combine(BeeldKist.Core.StockClips.FolderFor(format), BeeldKist.Core.StockClips.FileName(selected));
+            var file = Path.Combine(StockClips.FolderFor(format), StockClips.FileName(selected));
             var detail = new Grid { Margin = new Thickness(0, 8, 0, 8) };
             detail.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
             detail.ColumnDefinitions.Add(new ColumnDefinition());
@@ -166,9 +166,9 @@ public partial class MainWindow
             info.Children.Add(new TextBlock { Text = selected.Name, FontSize = 18, FontWeight = FontWeights.SemiBold });
             info.Children.Add(new TextBlock { Text = selected.Description, Style = (Style)FindResource("Muted"), TextWrapping = TextWrapping.Wrap, Margin = new Thickness(0, 4, 0, 10) });
             var actions = new WrapPanel { Margin = new Thickness(-3, 0, 0, 0) };
-            if (selected.Kind is BeeldKist.Core.StockKind.Intro or BeeldKist.Core.StockKind.Afsluiter)
+            if (selected.Kind is StockKind.Intro or StockKind.Afsluiter)
             {
-                var intro = selected.Kind == BeeldKist.Core.StockKind.Intro;
+                var intro = selected.Kind == StockKind.Intro;
                 actions.Children.Add(Button(intro ? "Gebruik als begin" : "Gebruik als einde",
                     "Voor of achter deze video zetten", () =>
                 {
@@ -200,7 +200,7 @@ public partial class MainWindow
 
         var gallery = new WrapPanel { Margin = new Thickness(-4, 4, 0, 0) };
         clipThumbs.Clear();
-        foreach (var clip in BeeldKist.Core.StockClips.All.Where(c => c.Kind == clipKind))
+        foreach (var clip in StockClips.All.Where(c => c.Kind == clipKind))
         {
             double width = format == OutputFormat.Liggend ? 160 : 90;
             // Square and landscape thumbnails share a height of 90; only portrait is taller.
@@ -234,10 +234,10 @@ public partial class MainWindow
     }
 
     /// <summary>Het voorbeeldplaatje van een filmpje, per notatie (staand, liggend, vierkant), want elk formaat staat los.</summary>
-    private static string ClipThumbFile(BeeldKist.Core.StockClip clip, OutputFormat format) =>
-        Path.Combine(Paths.DataFolder, "Plaatjes", $"Filmpje {VideoStyle.Suffix(format)} {BeeldKist.Core.StockClips.FileName(clip)}.png");
+    private static string ClipThumbFile(StockClip clip, OutputFormat format) =>
+        Path.Combine(Paths.DataFolder, "Plaatjes", $"Filmpje {VideoStyle.Suffix(format)} {StockClips.FileName(clip)}.png");
 
-    private static BitmapImage? ClipThumb(BeeldKist.Core.StockClip clip, OutputFormat format) =>
+    private static BitmapImage? ClipThumb(StockClip clip, OutputFormat format) =>
         LoadThumb(ClipThumbFile(clip, format), 180);
 
     /// <summary>De preview van elk filmpje in het gekozen formaat.</summary>
@@ -247,7 +247,7 @@ public partial class MainWindow
         // already tried, so a failed render is not retried on every panel rebuild. The check runs
         // before the all-thumbnails-exist test, so a format counts as tried even when nothing
         // needed rendering.
-        if (clipsRunning || !clipsTried.Add(format) || BeeldKist.Core.StockClips.All.All(c => File.Exists(ClipThumbFile(c, format))))
+        if (clipsRunning || !clipsTried.Add(format) || StockClips.All.All(c => File.Exists(ClipThumbFile(c, format))))
         {
             return;
         }
@@ -256,7 +256,7 @@ public partial class MainWindow
         var cancelled = false;
         try
         {
-            foreach (var clip in BeeldKist.Core.StockClips.All)
+            foreach (var clip in StockClips.All)
             {
                 var png = ClipThumbFile(clip, format);
                 if (!File.Exists(png))
@@ -268,11 +268,11 @@ public partial class MainWindow
                     await Heavy.WaitAsync(appClosing.Token);
                     try
                     {
-                        var file = await BeeldKist.Core.StockClips.FileForAsync(clip, format, BeeldKist.Core.StockClips.Identity, appClosing.Token);
+                        var file = await StockClips.FileForAsync(clip, format, StockClips.Identity, appClosing.Token);
                         System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(png)!);
                         // The still is taken at 72% of the clip length, e.g. 3.6 s into a 5 s
                         // clip, past the opening animation of most clips.
-                        await BeeldKist.Core.VideoRenderer.FrameAsync(file, clip.Length * 0.72, png, 240, appClosing.Token);
+                        await VideoRenderer.FrameAsync(file, clip.Length * 0.72, png, 240, appClosing.Token);
                     }
                     catch (Exception e) when (e is not OperationCanceledException)
                     {
@@ -312,29 +312,29 @@ public partial class MainWindow
         }
     }
 
-    private static string KindName(BeeldKist.Core.StockKind kind) => kind switch
+    private static string KindName(StockKind kind) => kind switch
     {
-        BeeldKist.Core.StockKind.Intro => "Intro's",
-        BeeldKist.Core.StockKind.Afsluiter => "Afsluiters",
-        BeeldKist.Core.StockKind.Tussendoor => "Tussenkaarten",
+        StockKind.Intro => "Intro's",
+        StockKind.Afsluiter => "Afsluiters",
+        StockKind.Tussendoor => "Tussenkaarten",
         _ => "Achtergronden",
     };
 
     /// <summary>Een rij om een filmpje voor of achter de video te zetten.</summary>
-    private void StockRow(string label, BeeldKist.Core.StockKind kind, string? current, Action<string?> set)
+    private void StockRow(string label, StockKind kind, string? current, Action<string?> set)
     {
         var row = Row(new TextBlock { Text = label, VerticalAlignment = VerticalAlignment.Center, Width = 60, Margin = new Thickness(3, 0, 0, 0) });
-        var folder = BeeldKist.Core.StockClips.FolderFor(project!.Style.Format);
+        var folder = StockClips.FolderFor(project!.Style.Format);
         // A file counts as a ready-made clip when it sits under the parent of the format folder,
         // so a clip chosen under another format is still recognised as ready-made and not shown as
         // "Eigen".
         var own = current is not null && current.StartsWith(Path.GetDirectoryName(folder)!, StringComparison.OrdinalIgnoreCase);
         row.Children.Add(Choice("Geen", string.IsNullOrEmpty(current), () => set(null)));
-        foreach (var clip in BeeldKist.Core.StockClips.All.Where(c => c.Kind == kind))
+        foreach (var clip in StockClips.All.Where(c => c.Kind == kind))
         {
             // Ready-made clips are matched by file name only, because the folder may belong to a
             // different format than the current one.
-            var chosen = own && Path.GetFileName(current) == BeeldKist.Core.StockClips.FileName(clip);
+            var chosen = own && Path.GetFileName(current) == StockClips.FileName(clip);
             row.Children.Add(Choice(clip.Name, chosen, () => _ = UseClip(clip, set)));
         }
 

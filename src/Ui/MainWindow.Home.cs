@@ -57,7 +57,7 @@ public partial class MainWindow : Window
         }
         catch (Exception ex) when (ex is not OperationCanceledException)
         {
-            System.Windows.MessageBox.Show(this,
+            MessageBox.Show(this,
                 "Dit filmpje kon niet gemaakt worden: " + ex.Message, "BeeldKist");
         }
         finally
@@ -463,33 +463,33 @@ public partial class MainWindow : Window
             Text = text, Style = (Style)FindResource("Muted"), FontSize = 13, MinHeight = 54
         });
 
-        var button1 = new Button
+        var mainButton = new Button
         {
             Content = button, Style = (Style)FindResource(primary ? "PrimaryButton" : "ActionButton"),
-            HorizontalAlignment = System.Windows.HorizontalAlignment.Left, Margin = new Thickness(-3, 16, 0, 0),
+            HorizontalAlignment = HorizontalAlignment.Left, Margin = new Thickness(-3, 16, 0, 0),
             Padding = new Thickness(18, 6, 18, 6)
         };
-        button1.Click += (_, _) => click();
+        mainButton.Click += (_, _) => click();
 
         if (second is { } secondButton)
         {
             var row = new WrapPanel { Margin = new Thickness(-3, 16, 0, 0) };
             // Inside the row the top offset is carried by the WrapPanel, so the button only keeps
             // spacing to the extra button.
-            button1.Margin = new Thickness(0, 0, 6, 0);
+            mainButton.Margin = new Thickness(0, 0, 6, 0);
             var extra = new Button
             {
                 Content = secondButton.Label, Style = (Style)FindResource("ActionButton"),
                 Padding = new Thickness(18, 6, 18, 6)
             };
             extra.Click += (_, _) => secondButton.Action();
-            row.Children.Add(button1);
+            row.Children.Add(mainButton);
             row.Children.Add(extra);
             stack.Children.Add(row);
         }
         else
         {
-            stack.Children.Add(button1);
+            stack.Children.Add(mainButton);
         }
 
         return card;

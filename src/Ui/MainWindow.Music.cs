@@ -185,7 +185,7 @@ public partial class MainWindow : Window
         var made = MusicMaker.Pieces.Where(p => MusicMaker.CanDo(p)).ToList();
         Section($"INGEBOUWD ({made.Count})",
             "Deze muziek maakt BeeldKist zelf: altijd rechtenvrij, ook in video's die geld opleveren. Klik op het afspeelknopje om te luisteren en op de naam om te kiezen.", first: false);
-        var makerGrid = new System.Windows.Controls.Primitives.UniformGrid { Columns = 2, Margin = new Thickness(-3, 4, 0, 4) };
+        var makerGrid = new UniformGrid { Columns = 2, Margin = new Thickness(-3, 4, 0, 4) };
         foreach (var piece in made)
         {
             var file = Path.Combine(MusicMaker.Folder, piece.FileName);
@@ -225,7 +225,7 @@ public partial class MainWindow : Window
                 ToolTip = "Zoeken op naam of nummer"
             };
             Panel.Children.Add(search);
-            var own = new System.Windows.Controls.Primitives.UniformGrid { Columns = 2, Margin = new Thickness(-3, 4, 0, 0) };
+            var own = new UniformGrid { Columns = 2, Margin = new Thickness(-3, 4, 0, 0) };
             Panel.Children.Add(own);
             var more = new TextBlock
             {

@@ -322,11 +322,11 @@ public partial class MainWindow
         };
         if (File.Exists(videoFile))
         {
-            var player = new System.Windows.Controls.MediaElement
+            var player = new MediaElement
             {
                 Source = new Uri(videoFile),
-                LoadedBehavior = System.Windows.Controls.MediaState.Manual,
-                UnloadedBehavior = System.Windows.Controls.MediaState.Stop,
+                LoadedBehavior = MediaState.Manual,
+                UnloadedBehavior = MediaState.Stop,
                 Stretch = Stretch.UniformToFill,
                 Volume = 0.5
             };
@@ -339,7 +339,7 @@ public partial class MainWindow
             player.Loaded += (_, _) => player.Play();
             frame.Child = new Grid
             {
-                Children = { new System.Windows.Controls.Image { Source = LoadThumb(thumbFile, 340), Stretch = Stretch.UniformToFill }, player }
+                Children = { new Image { Source = LoadThumb(thumbFile, 340), Stretch = Stretch.UniformToFill }, player }
             };
         }
         else

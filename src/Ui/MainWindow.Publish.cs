@@ -249,7 +249,7 @@ partial class MainWindow
             bitmap.UriSource = new Uri(file);
             bitmap.DecodePixelHeight = 220;
             bitmap.EndInit();
-            var image = new System.Windows.Controls.Image
+            var image = new Image
             {
                 Source = bitmap, Height = 180, Margin = new Thickness(0, 0, 10, 0),
                 ToolTip = file, Cursor = System.Windows.Input.Cursors.Hand,
@@ -284,7 +284,7 @@ partial class MainWindow
     /// Clipboard access can throw when another process holds the clipboard. A failed copy is
     /// ignored.
     /// </summary>
-    void CopyText(string text) { try { System.Windows.Clipboard.SetText(text); } catch { } }
+    void CopyText(string text) { try { Clipboard.SetText(text); } catch { } }
 
     static void OpenUrl(string url)
     {

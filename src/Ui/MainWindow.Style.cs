@@ -15,27 +15,27 @@ public partial class MainWindow : Window
 
     internal void ShowHomeForTest() => ShowStart();
 
-    internal void UndoForTest() => OnUndo(this, new System.Windows.RoutedEventArgs());
+    internal void UndoForTest() => OnUndo(this, new RoutedEventArgs());
 
     internal IEnumerable<System.Windows.Controls.Primitives.ToggleButton> HomeToggles()
         => Descendants(HomePanel).OfType<System.Windows.Controls.Primitives.ToggleButton>();
-    internal IEnumerable<System.Windows.Controls.TextBox> HomeTextBoxes()
-        => Descendants(HomePanel).OfType<System.Windows.Controls.TextBox>();
+    internal IEnumerable<TextBox> HomeTextBoxes()
+        => Descendants(HomePanel).OfType<TextBox>();
 
-    private static IEnumerable<System.Windows.DependencyObject> Descendants(
-        System.Windows.DependencyObject parent)
+    private static IEnumerable<DependencyObject> Descendants(
+        DependencyObject parent)
     {
         // This walks the logical tree, so only elements added as logical children are found, not
         // template parts.
-        foreach (var child in System.Windows.LogicalTreeHelper.GetChildren(parent).OfType<System.Windows.DependencyObject>())
+        foreach (var child in LogicalTreeHelper.GetChildren(parent).OfType<DependencyObject>())
         {
             yield return child;
             foreach (var c in Descendants(child)) yield return c;
         }
     }
 
-    internal IEnumerable<System.Windows.Controls.ComboBox> PanelCombos()
-        => Descendants(Panel).OfType<System.Windows.Controls.ComboBox>();
+    internal IEnumerable<ComboBox> PanelCombos()
+        => Descendants(Panel).OfType<ComboBox>();
     internal IEnumerable<System.Windows.Controls.Primitives.ToggleButton> PanelToggles()
         => Descendants(Panel).OfType<System.Windows.Controls.Primitives.ToggleButton>();
     internal void ShowTabForScreenshot(Tab tab, bool scrollToEnd = false,
@@ -198,8 +198,8 @@ public partial class MainWindow : Window
         var matched = templates.FirstOrDefault(t => t.SameLook(s)) ?? templates.FirstOrDefault(t => t.Name == s.Name);
         Row(new UIElement[]
         {
-            new TextBlock { Text = s.Name, FontWeight = System.Windows.FontWeights.SemiBold,
-                VerticalAlignment = VerticalAlignment.Center, Margin = new System.Windows.Thickness(3,0,8,0) },
+            new TextBlock { Text = s.Name, FontWeight = FontWeights.SemiBold,
+                VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(3,0,8,0) },
             Button("Ander sjabloon…", "Naar het tabblad Sjablonen", () => ShowTab(Tab.Sjablonen)),
             Button("Bewaar als sjabloon…", "Deze stijl onthouden onder een eigen naam", SaveTemplate)
         });
@@ -212,7 +212,7 @@ public partial class MainWindow : Window
         {
             Section("TITEL BOVENIN", "De eerste 3 seconden. Een vraag of belofte laat mensen blijven kijken.");
             var title = new TextBox { Text = project.Title,
-                Margin = new System.Windows.Thickness(0, 6, 0, 0), IsEnabled = s.TitleCard };
+                Margin = new Thickness(0, 6, 0, 0), IsEnabled = s.TitleCard };
             // The title change is not routed through StyleChanged, so typing a title creates no
             // undo step and does not redraw.
             title.TextChanged += delegate
@@ -241,7 +241,7 @@ public partial class MainWindow : Window
             var alsoRow = Row(new UIElement[]
             {
                 new TextBlock { Text = "Ook maken als", VerticalAlignment = VerticalAlignment.Center,
-                    Margin = new System.Windows.Thickness(3,0,8,0) }
+                    Margin = new Thickness(3,0,8,0) }
             });
             // The current main format is left out of the extra formats, because it is already
             // being made.
@@ -277,13 +277,13 @@ public partial class MainWindow : Window
             if (!template)
             {
                 var placeRow = Row(new UIElement[] { new TextBlock { Text = "Plek", VerticalAlignment = VerticalAlignment.Center,
-                    Width = 60, Margin = new System.Windows.Thickness(3,0,0,0) } });
+                    Width = 60, Margin = new Thickness(3,0,0,0) } });
                 foreach (var position in Enum.GetValues<CaptionPosition>())
                     placeRow.Children.Add(Choice(position.ToString(), s.Position == position,
                         () => { s.Position = position; StyleChanged(); }));
             }
             var sizeRow = Row(new UIElement[] { new TextBlock { Text = "Grootte", VerticalAlignment = VerticalAlignment.Center,
-                Width = 60, Margin = new System.Windows.Thickness(3,0,0,0) } });
+                Width = 60, Margin = new Thickness(3,0,0,0) } });
             foreach (var textSize in Enum.GetValues<CaptionSize>())
                 sizeRow.Children.Add(Choice(textSize.ToString(), s.TextSize == textSize,
                     () => { s.TextSize = textSize; StyleChanged(); }));
@@ -308,7 +308,7 @@ public partial class MainWindow : Window
 
         var h = Row(new UIElement[]
         {
-            new TextBlock { Text = "Filter", VerticalAlignment = VerticalAlignment.Center, Width = 60, Margin = new System.Windows.Thickness(3,0,0,0) }
+            new TextBlock { Text = "Filter", VerticalAlignment = VerticalAlignment.Center, Width = 60, Margin = new Thickness(3,0,0,0) }
         });
         foreach (ColorFilter cf in Enum.GetValues(typeof(ColorFilter)))
             h.Children.Add(Choice(cf == ColorFilter.ZwartWit ? "Zwart-wit" : cf.ToString(),
@@ -322,7 +322,7 @@ public partial class MainWindow : Window
         var cr = Row(new UIElement[]
         {
             new TextBlock { Text = "Kaartkleur", VerticalAlignment = VerticalAlignment.Center,
-                Margin = new System.Windows.Thickness(3,0,8,0),
+                Margin = new Thickness(3,0,8,0),
                 ToolTip = "Kleur van de eindkaart en van het vlak achter de titel" }
         });
         foreach (var (hex, tip) in CardColors)
@@ -339,7 +339,7 @@ public partial class MainWindow : Window
             Row(new UIElement[] { Chip("Stem verbeteren", s.VoiceEnhance,
                 on => { s.VoiceEnhance = on; StyleChanged(); }) });
             var sp = Row(new UIElement[] { new TextBlock { Text = "Snelheid", VerticalAlignment = VerticalAlignment.Center,
-                Width = 60, Margin = new System.Windows.Thickness(3,0,0,0) } });
+                Width = 60, Margin = new Thickness(3,0,0,0) } });
             // A speed counts as selected within 0.001 of the stored value, so values like 1.15
             // that were saved and read back still match.
             foreach (var speed in new[] { 1d, 1.1, 1.15, 1.20, 1.25 })
@@ -357,7 +357,7 @@ public partial class MainWindow : Window
 
         Section("NAAMBALK",
             "Linksonder in beeld, een paar seconden na de titel (bij een audiogram de hele tijd). Wat na | staat, komt kleiner eronder.");
-        var nameTag = new TextBox { Text = s.NameTag, Margin = new System.Windows.Thickness(0, 4, 0, 0) };
+        var nameTag = new TextBox { Text = s.NameTag, Margin = new Thickness(0, 4, 0, 0) };
         // Typing updates the name bar without rebuilding, so the box keeps focus.
         nameTag.TextChanged += delegate { s.NameTag = nameTag.Text; StyleChanged(false); };
         Panel.Children.Add(nameTag);
@@ -366,10 +366,10 @@ public partial class MainWindow : Window
         Section("BEGIN EN EIND");
         FileRow("Intro", s.IntroFile, path => { s.IntroFile = path; StyleChanged(); }, VideoFilter);
         Row(new UIElement[] { Chip("Eindkaart", s.EndCard, on => { s.EndCard = on; StyleChanged(); }) });
-        var endText = new TextBox { Text = s.EndCardText, Margin = new System.Windows.Thickness(0, 6, 0, 0), IsEnabled = s.EndCard };
+        var endText = new TextBox { Text = s.EndCardText, Margin = new Thickness(0, 6, 0, 0), IsEnabled = s.EndCard };
         endText.TextChanged += delegate { s.EndCardText = endText.Text; StyleChanged(false); };
         Panel.Children.Add(endText);
-        Hint($"{BeeldKist.Core.VideoRenderer.EndCardLength.TotalSeconds:0.#} seconden aan het eind, met je logo als je dat hebt gekozen.");
+        Hint($"{VideoRenderer.EndCardLength.TotalSeconds:0.#} seconden aan het eind, met je logo als je dat hebt gekozen.");
         FileRow("Outro", s.OutroFile, path => { s.OutroFile = path; StyleChanged(); }, VideoFilter);
         buildingStyle = false;
     }

@@ -261,10 +261,10 @@ public static class Screenshots
             System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!;
         var projects = new List<(string Name, Func<VideoProject> Make)>
         {
-            ("praatvideo", () => DemoForKind(BeeldKist.Core.ProjectKind.Praatvideo)),
-            ("lange video", () => DemoForKind(BeeldKist.Core.ProjectKind.LangeVideo)),
-            ("clip", () => DemoForKind(BeeldKist.Core.ProjectKind.Clip)),
-            ("audiogram", () => DemoForKind(BeeldKist.Core.ProjectKind.Audiogram)),
+            ("praatvideo", () => DemoForKind(ProjectKind.Praatvideo)),
+            ("lange video", () => DemoForKind(ProjectKind.LangeVideo)),
+            ("clip", () => DemoForKind(ProjectKind.Clip)),
+            ("audiogram", () => DemoForKind(ProjectKind.Audiogram)),
             ("versvideo", DemoVerse),
             ("sjabloonvideo", () => VideoProject.NewMotion(MotionTemplates.Find("Zacht licht")!)),
             ("foto-dump", () => VideoProject.NewMotion(MotionTemplates.Find("Foto-dump")!)),

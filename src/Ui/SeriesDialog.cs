@@ -48,7 +48,7 @@ public sealed class SeriesDialog : Window
         {
             AcceptsReturn = true, TextWrapping = TextWrapping.Wrap,
             VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
-            VerticalContentAlignment = System.Windows.VerticalAlignment.Top,
+            VerticalContentAlignment = VerticalAlignment.Top,
         };
         panel.Children.Add(box);
 
