@@ -146,7 +146,7 @@ public static class FaceTracker
         // crop, the camera starts above 0.057 and stops below 0.0063.
         var startThreshold = 0.18 * cropFraction;
         var stopThreshold = 0.02 * cropFraction;
-        var frames = (int)Math.Ceiling(info.Duration.TotalSeconds * 30.0);
+        var frames = (int)Math.Ceiling(info.Duration.TotalSeconds * VideoRenderer.Fps);
 
         var moves = new List<(TimeSpan At, int X)>();
         var position = TargetAt(0);
@@ -154,7 +154,7 @@ public static class FaceTracker
         var lastX = -1;
         for (var frame = 0; frame <= frames; frame++)
         {
-            var time = frame / 30.0;
+            var time = (double)frame / VideoRenderer.Fps;
             var delta = TargetAt(time) - position;
             if (!moving && Math.Abs(delta) > startThreshold) moving = true;
             if (moving)

@@ -7,7 +7,7 @@ public sealed record MediaInfo(int Width, int Height, TimeSpan Duration, bool Ha
   /// A square frame does not count as portrait.
   /// </summary>
   public bool IsPortrait => Height > Width;
-};
+}
 
 /// <summary>Een downloadbaar model met bestandsnaam, naam, doel, grootte en downloadadres.</summary>
 public sealed record ModelInfo(string FileName, string Name, string Purpose, long Bytes, string Url)

@@ -39,7 +39,7 @@ public static class StockClips
     /// </summary>
     private static string Grad(int W, int H, double d, string c0, string c1, string c2, double speed,
         string type = "linear", string? c3 = null) =>
-        $"gradients=s={W}x{H}:r=30:d={F(d)}:c0=0x{c0}:c1=0x{c1}:c2=0x{c2}" +
+        $"gradients=s={W}x{H}:r={VideoRenderer.Fps}:d={F(d)}:c0=0x{c0}:c1=0x{c1}:c2=0x{c2}" +
         (c3 is null ? "" : $":c3=0x{c3}") + $":nb_colors={(c3 is null ? 3 : 4)}:speed={speed.ToString(CultureInfo.InvariantCulture)}:type={type}" +
         $":x0={W / 2}:y0=0:x1={W / 2}:y1={H}";
 
@@ -48,7 +48,7 @@ public static class StockClips
     /// timing.
     /// </summary>
     private static string Solid(int W, int H, double d, string color) =>
-        $"color=c=0x{color}:s={W}x{H}:r=30:d={F(d)}";
+        $"color=c=0x{color}:s={W}x{H}:r={VideoRenderer.Fps}:d={F(d)}";
 
     /// Stilte met precies dezelfde lengte als het beeld, zodat lussen netjes kloppen.
     private static string Quiet(double d) => "anullsrc=r=48000:cl=stereo:d=" + F(d);
