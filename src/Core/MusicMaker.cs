@@ -101,12 +101,12 @@ public static class MusicMaker
                 case "arpeggio":
                 {
                     // Achtsten die omhoog gaan en weer omlaag
-                    void Sixteenth(double t, double length, int pitch, double vel, Instrument? voice = null) =>
+                    void Eighth(double t, double length, int pitch, double vel, Instrument? voice = null) =>
                         notes.Add(new Note(t, length, pitch, vel, voice));
-                    Sixteenth(start, bar * 0.95, low, 0.55);
-                    int[] up = { chord[0], chord[1], chord[2], chord[1] + 12 - 12, chord[0] + 12, chord[2], chord[1], chord[2] };
+                    Eighth(start, bar * 0.95, low, 0.55);
+                    int[] up = { chord[0], chord[1], chord[2], chord[1], chord[0] + 12, chord[2], chord[1], chord[2] };
                     for (int i = 0; i < 8 && !last; i++)
-                        Sixteenth(start + i * secondsPerBeat / 2, secondsPerBeat * 1.6, up[i], 0.32 + 0.08 * rng.NextDouble());
+                        Eighth(start + i * secondsPerBeat / 2, secondsPerBeat * 1.6, up[i], 0.32 + 0.08 * rng.NextDouble());
                     if (last)
                         foreach (var n in chord)
                             notes.Add(new Note(start, bar * 1.5, n, 0.4));
@@ -126,7 +126,7 @@ public static class MusicMaker
                         notes.Add(new Note(start + i * bar / 6, bar / 3,
                             chord[i % 3] + (i >= 6 / 2 ? 12 : 0) + up, 0.28 + 0.06 * rng.NextDouble()));
                     if (last)
-                        Chord1(start, chord.Select(n => n + up).ToArray());
+                        EndChord(start, chord.Select(n => n + up).ToArray());
                     continue;
                 }
                 case "breed":
@@ -152,13 +152,12 @@ public static class MusicMaker
                     // Vol hymne: akkoorden in twee halve noten, zoals gezongen
                     for (int beat = 0; beat < 2; beat++)
                     {
-                        var c = beat == 0 || last ? chord : Chord(p, p.Progression[bi] == 5 ? 5 : p.Progression[bi]);
                         double t = start + beat * 2 * secondsPerBeat;
-                        notes.Add(new Note(t, 2 * secondsPerBeat * 0.98, c[0] - 12, 0.45));
-                        foreach (int n in c)
+                        notes.Add(new Note(t, 2 * secondsPerBeat * 0.98, chord[0] - 12, 0.45));
+                        foreach (int n in chord)
                             notes.Add(new Note(t, 2 * secondsPerBeat * 0.98, n, 0.3));
                         // Melodielijntje bovenop, zoals sopraan en bas zingen
-                        notes.Add(new Note(t, 2 * secondsPerBeat * 0.98, c[(bi + beat) % 3] + 12, 0.33));
+                        notes.Add(new Note(t, 2 * secondsPerBeat * 0.98, chord[(bi + beat) % 3] + 12, 0.33));
                         if (last) break;
                     }
                     continue;
@@ -167,24 +166,24 @@ public static class MusicMaker
                 case "opbouwgitaar":
                 {
                     // Pad dat steeds feller wordt, met een piano- of gitaarlijntje
-                    Instrument guitar = p.Pattern == "opbouwgitaar" ? Instrument.Gitaar : Instrument.Piano;
+                    Instrument lead = p.Pattern == "opbouwgitaar" ? Instrument.Gitaar : Instrument.Piano;
                     notes.Add(new Note(start, bar * 1.05, low + 12, 0.3 + 0.15 * progress));
                     foreach (int n in chord)
                         notes.Add(new Note(start, bar * 1.05, n, 0.2 + 0.1 * progress));
                     if (last)
                     {
-                        Chord1(start, chord, guitar);
+                        EndChord(start, chord, lead);
                         Hit(start, Kick, 0.6);
                         continue;
                     }
                     else
                         for (int i = 0; i < 8; i++)
                         {
-                            int pitch = guitar == Instrument.Gitaar
+                            int pitch = lead == Instrument.Gitaar
                                 ? chord[i % 3] + 12
                                 : (i % 2 == 0 ? chord[0] : chord[2]) + 12;
                             notes.Add(new Note(start + i * secondsPerBeat / 2, secondsPerBeat * 0.9, pitch,
-                                (i == 0 ? 0.3 : 0.2) + 0.06 * progress + (guitar == Instrument.Gitaar ? 0.12 : 0), guitar));
+                                (i == 0 ? 0.3 : 0.2) + 0.06 * progress + (lead == Instrument.Gitaar ? 0.12 : 0), lead));
                         }
                     // Swell lands on the bar just before the middle, so it leads into the bar
                     // where the kick starts. With 16 bars that is bar 7 (counting from 0).
@@ -283,7 +282,7 @@ public static class MusicMaker
                     if (last)
                     {
                         notes.Add(new Note(start, bar * 1.5, low, 0.5));
-                        Chord1(start, chord);
+                        EndChord(start, chord);
                         Hit(start, Kick, 0.7, 0.3);
                         continue;
                     }
@@ -304,7 +303,7 @@ public static class MusicMaker
                     // Piano die op en neer huppelt, drums op 2 en 4
                     if (last)
                     {
-                        Chord1(start, chord);
+                        EndChord(start, chord);
                         notes.Add(new Note(start, bar * 1.5, low, 0.5));
                         continue;
                     }
@@ -328,7 +327,7 @@ public static class MusicMaker
                     notes.Add(new Note(start, bar * 0.95, c[0] - 24, 0.45));
                     if (last)
                     {
-                        Chord1(start, c);
+                        EndChord(start, c);
                         continue;
                     }
                     for (int i = 0; i < c.Length; i++)
@@ -357,7 +356,7 @@ public static class MusicMaker
                         notes.Add(new Note(start, bar * 1.05, n, 0.22 + 0.12 * progress));
                     if (last)
                     {
-                        Chord1(start, chord, Instrument.Piano);
+                        EndChord(start, chord, Instrument.Piano);
                         Hit(start, Tom, 0.9, 1.5);
                         Hit(start, Kick, 0.8, 0.3);
                     }
@@ -395,7 +394,7 @@ public static class MusicMaker
         void Hit(double t, int kind, double velocity, double length = 0.3)
             => notes.Add(new Note(t, length, kind, velocity, Instrument.Slagwerk));
 
-        void Chord1(double t, int[] c, Instrument? voice = null)
+        void EndChord(double t, int[] c, Instrument? voice = null)
         {
             foreach (int n in c) notes.Add(new Note(t, bar * 1.5, n, 0.4, voice));
         }
