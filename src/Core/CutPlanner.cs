@@ -111,18 +111,18 @@ public static partial class CutPlanner
     {
         var o = options ?? new CutOptions();
         var found = new List<Silence>();
-        foreach (var (Start, End) in FindSilences(samples, sampleRate, o.MinSilence))
+        foreach (var (start, end) in FindSilences(samples, sampleRate, o.MinSilence))
         {
             // A pause at the very start or end is cut to the edge, with no margin kept against
             // speech that is not there.
-            bool leading = Start <= TimeSpan.FromSeconds(FrameSeconds);
-            bool trailing = End >= duration - TimeSpan.FromSeconds(0.04);
-            var from = leading ? TimeSpan.Zero : Start + o.KeepBefore;
-            var to = trailing ? duration : End - o.KeepAfter;
+            bool leading = start <= TimeSpan.FromSeconds(FrameSeconds);
+            bool trailing = end >= duration - TimeSpan.FromSeconds(0.04);
+            var from = leading ? TimeSpan.Zero : start + o.KeepBefore;
+            var to = trailing ? duration : end - o.KeepAfter;
             // KeepAfter and KeepBefore together eat 0.28 s, so a 0.45 s pause leaves a 0.17 s cut;
             // under 0.15 s it is not worth one.
             if (to - from < TimeSpan.FromSeconds(0.15)) continue;
-            found.Add(new Silence { Pause = new TimeRange(Start, End), Cut = new TimeRange(from, to) });
+            found.Add(new Silence { Pause = new TimeRange(start, end), Cut = new TimeRange(from, to) });
         }
         return found;
     }
@@ -138,7 +138,7 @@ public static partial class CutPlanner
     {
         // Enabled pauses and removed words are cut, and so is everything
         // outside the window.
-        var options_ = options ?? new CutOptions();
+        var o = options ?? new CutOptions();
         var cuts = silences.Where(s => s.Enabled).Select(s => s.Cut).ToList();
         if (window is TimeRange win)
         {
@@ -160,10 +160,10 @@ public static partial class CutPlanner
         foreach (var cut in merged)
         {
             // A gap shorter than MinKeep between two cuts is dropped, so it is cut too.
-            if (cut.Start - at >= options_.MinKeep) keep.Add(new TimeRange(at, cut.Start));
+            if (cut.Start - at >= o.MinKeep) keep.Add(new TimeRange(at, cut.Start));
             at = cut.End > at ? cut.End : at;
         }
-        if (duration - at >= options_.MinKeep) keep.Add(new TimeRange(at, duration));
+        if (duration - at >= o.MinKeep) keep.Add(new TimeRange(at, duration));
 
         return new CutPlan
         {

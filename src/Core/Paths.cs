@@ -10,10 +10,10 @@ public static class Paths {
             // When the variable is set, data goes straight into that folder. Output and music go
             // into the subfolders "Videos" and "Muziekmap" under it, so one variable moves every
             // folder together.
-            string? family = Environment.GetEnvironmentVariable("BEELDKIST_DATA");
-            return string.IsNullOrEmpty(family)
+            string? custom = Environment.GetEnvironmentVariable("BEELDKIST_DATA");
+            return string.IsNullOrEmpty(custom)
                 ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "BeeldKist")
-                : family;
+                : custom;
         }
     }
 
@@ -23,10 +23,10 @@ public static class Paths {
         get {
             // This reads the same variable as DataFolder. Changing its name in only one place
             // would split the folders between two roots.
-            string? family = Environment.GetEnvironmentVariable("BEELDKIST_DATA");
-            return string.IsNullOrEmpty(family)
+            string? custom = Environment.GetEnvironmentVariable("BEELDKIST_DATA");
+            return string.IsNullOrEmpty(custom)
                 ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyVideos), "BeeldKist")
-                : Path.Combine(family, "Videos");
+                : Path.Combine(custom, "Videos");
         }
     }
 
@@ -38,10 +38,10 @@ public static class Paths {
     public static string MusicLibrary {
         get {
             // An empty variable counts as unset, so the standard Music folder is used.
-            string? family = Environment.GetEnvironmentVariable("BEELDKIST_DATA");
-            return string.IsNullOrEmpty(family)
+            string? custom = Environment.GetEnvironmentVariable("BEELDKIST_DATA");
+            return string.IsNullOrEmpty(custom)
                 ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyMusic), "BeeldKist")
-                : Path.Combine(family, "Muziekmap");
+                : Path.Combine(custom, "Muziekmap");
         }
     }
 

@@ -266,7 +266,7 @@ public partial class MainWindow : Window
     Button Swatch(string hex, string name, string current, Action pick)
     {
         // Colours are compared without regard to case, so "#FFAA00" matches "#ffaa00".
-        var checked_ = string.Equals(current, hex, StringComparison.OrdinalIgnoreCase);
+        var chosen = string.Equals(current, hex, StringComparison.OrdinalIgnoreCase);
         var ellipse = new Ellipse { Width = 22, Height = 22, Fill = new SolidColorBrush(
             (Color)ColorConverter.ConvertFromString(hex)), StrokeThickness = 1 };
         ellipse.SetResourceReference(Shape.StrokeProperty, "LineBrush");
@@ -277,7 +277,7 @@ public partial class MainWindow : Window
         };
         // The ring around the swatch shows the selection: accent when chosen, surface colour
         // otherwise.
-        border.SetResourceReference(Border.BorderBrushProperty, checked_ ? "AccentBrush" : "SurfaceBrush");
+        border.SetResourceReference(Border.BorderBrushProperty, chosen ? "AccentBrush" : "SurfaceBrush");
 
         // The bare ContentPresenter template removes the button chrome, so only the round swatch
         // is drawn and can be clicked.
